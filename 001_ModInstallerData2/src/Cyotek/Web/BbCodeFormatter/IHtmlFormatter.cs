@@ -1,0 +1,7 @@
+namespace Cyotek.Web.BbCodeFormatter
+{
+  internal interface IHtmlFormatter
+  {
+    string Format(string data);
+  }
+}
