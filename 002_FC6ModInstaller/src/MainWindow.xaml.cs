@@ -101,7 +101,7 @@ namespace FC6ModInstaller
         {
             if (closeStoryBoardCompleted == false)
             {
-                if (firstRunControls.Visibility == Visibility.Hidden)
+                if (firstRunControls.Visibility != Visibility.Visible)
                     mainClass.CloseWindow();
 
                 (FindResource("fadeout") as System.Windows.Media.Animation.Storyboard).Begin();
@@ -110,7 +110,7 @@ namespace FC6ModInstaller
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            mainClass = new MainClass(GameType.FarCry6, ic, this,
+            mainClass = new MainClass(GameType.FC6, ic, this,
                     packageDescription, headerPictureViewerBg, headerPictureViewer, packageOptionScrollView, packageOptionHeader, SavesButton, button_conflicting, button_pack, UpdateButton,
                     langEntryHeader, versionText, null,
                     ShowDialog, ShowInputDialog, ShowDialogLoading
@@ -190,12 +190,12 @@ namespace FC6ModInstaller
                     break;
 
                 case System.Windows.Input.Key.W:
-                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility == Visibility.Hidden)
+                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility != Visibility.Visible)
                         button_pack.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                     break;
 
                 case System.Windows.Input.Key.F:
-                    if (wiki == false && firstRunControls.Visibility == Visibility.Hidden && mainControlsInstalledPkgs.Visibility == Visibility.Hidden)
+                    if (wiki == false && firstRunControls.Visibility != Visibility.Visible && mainControlsInstalledPkgs.Visibility != Visibility.Visible)
                         button_run.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                     else if (firstRunControls.Visibility == Visibility.Visible)
                         button_fi_continue.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
@@ -204,12 +204,12 @@ namespace FC6ModInstaller
                     break;
 
                 case System.Windows.Input.Key.C:
-                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility == Visibility.Hidden)
+                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility != Visibility.Visible)
                         button_clear.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                     break;
 
                 case System.Windows.Input.Key.P:
-                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility == Visibility.Hidden)
+                    if (wiki == false && saves == false && mainControlsInstalledPkgs.Visibility != Visibility.Visible)
                         button_restore.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                     break;
 
@@ -247,7 +247,7 @@ namespace FC6ModInstaller
                 mainClass.ListItemCategory(int.Parse(localTag.Replace("category-", "")));
                 return;
             }
-            else if (int.TryParse(localTag, out int packageId) == false)
+            if (int.TryParse(localTag, out int packageId) == false)
                 return;
 
             mainClass.ListItemSelect(packageId);
@@ -397,14 +397,14 @@ namespace FC6ModInstaller
 
         private void button_conflicting_Click(object sender, RoutedEventArgs e)
         {
-            mainClass.ShowConflictingPackages();
+            mainClass.ShowConflictingPackages(false);
         }
 
         private void PatchButton_Click(object sender, RoutedEventArgs e)
         {
             mainClass.SelectPatchFile(() =>
             {
-            });
+            }, forceSelect: true);
         }
 
         private void fric_langs_Button_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
@@ -436,7 +436,7 @@ namespace FC6ModInstaller
 
         private void UpdatesButton_Click(object sender, RoutedEventArgs e)
         {
-            mainClass.Updater();
+            mainClass.Updater(false, UpdateButton);
         }
 
         private void expandButton_Click(object sender, RoutedEventArgs e)

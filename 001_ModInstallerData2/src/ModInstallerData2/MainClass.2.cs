@@ -139,6 +139,7 @@ namespace ModInstallerData2
                 IDD.Close();
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
+                enablePackHash = possibleError == 0;
 
                 // Show error message if anything happened while checking, else call afterDone (Action).
                 if (possibleError == 1)
@@ -174,7 +175,7 @@ namespace ModInstallerData2
 
             watchModifiedFiles = false;
             SharedFunctions.cancelPacking = false;
-            TaskbarStatus(taskStatus:TaskbarProgressBarStates.Normal);
+            TaskbarStatus(1);
 
             window.IsEnabled = false;
             headerPictureViewerBg.Visibility = Visibility.Visible;
@@ -190,7 +191,7 @@ namespace ModInstallerData2
                 IDD.Close();
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
-                TaskbarStatus();
+                TaskbarStatus(0);
 
                 if (returnedVal == 2)
                 {
@@ -205,19 +206,19 @@ namespace ModInstallerData2
                     List<string> list = sharedFunctions.ConfigIDCheckerDuplicated.Distinct().ToList();
                     list.RemoveAll(item => item == null);
                     string pkgNames = string.Join(", ", list.ToArray());
-                    TaskbarStatus(taskStatus:TaskbarProgressBarStates.Paused);
+                    TaskbarStatus(3);
                     showDialog.Invoke(Languages.GetString(80355), Languages.GetString(14620, new LangRepl
                         {
                             ["packages"] = pkgNames
                         }), Languages.GetString(52086));
-                    TaskbarStatus();
+                    TaskbarStatus(0);
                     sharedFunctions.ConfigIDCheckerDuplicated.Clear();
                 }
                 if (returnedVal == 6)
                 {
-                    TaskbarStatus(taskStatus: TaskbarProgressBarStates.Error);
+                    TaskbarStatus(2);
                     showDialog.Invoke(Languages.GetString(88506), Languages.GetString(35046), Languages.GetString(52086));
-                    TaskbarStatus();
+                    TaskbarStatus(0);
                 }
                 if (returnedVal == 100)
                 {
@@ -639,11 +640,11 @@ namespace ModInstallerData2
             }
             desc = desc.Replace("\n", Environment.NewLine);
             if (desc != "")
-                ParseDescription(desc);
+                ParseDescription(desc, SharedFunctions.BaseDir + "ModInstaller.bin");
             else
                 packageDescription.Text = null;
             if (ui_control_name == "button_updates")
-                ParseDescription(Languages.GetString(47032) + updaterChangelog);
+                ParseDescription(Languages.GetString(47032) + updaterChangelog, SharedFunctions.BaseDir + "ModInstaller.bin");
             ChangeUI(0);
         }
 
@@ -707,12 +708,43 @@ namespace ModInstallerData2
                 }
             }
 
-            if (!forceSelect && !badVerify)
+            if (!forceSelect && !badVerify && File.Exists(sharedFunctions.FatPath))
             {
                 VerifyPatchFiles(delegate () { showFileChooser(); });
                 return;
             }
             showFileChooser();
+
+            void done()
+            {
+                afterDone();
+            }
+
+            void showFileChooser()
+            {
+                if (!forceSelect && File.Exists(sharedFunctions.FatPath))
+                {
+                    afterDone();
+                    return;
+                }
+
+                OpenFileDialog fileDialog = new OpenFileDialog
+                {
+                    Title = Languages.GetString(84320),
+                    Filter = sharedFunctions.FCMainModifyFile + ".fat|" + sharedFunctions.FCMainModifyFile + ".fat",
+                    FileName = sharedFunctions.FCMainModifyFile + ".fat"
+                };
+                if (fileDialog.ShowDialog() == true)
+                {
+                    sharedFunctions.FatPath = fileDialog.FileName.ToLowerInvariant();
+                    Logging.Write("Patch file chosen: " + sharedFunctions.FatPath);
+                    SaveSettings();
+                    VerifyPatchFiles(done);
+                    return;
+                }
+                Logging.Write("No patch file chosen.");
+                afterDone();
+            }
         }
     }
 }

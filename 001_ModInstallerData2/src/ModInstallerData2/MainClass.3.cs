@@ -475,6 +475,7 @@ namespace ModInstallerData2
         private void ScaleWindow()
         {
             Logging.Write("Scaling the UI...");
+            window.Dispatcher.Invoke(() => {
 
             if (SystemParameters.PrimaryScreenHeight < 1000 && scale == 0)
             {
@@ -491,6 +492,7 @@ namespace ModInstallerData2
                 window.Left = (SystemParameters.PrimaryScreenWidth / 2) - (window.Width / 2);
                 window.Top = (SystemParameters.PrimaryScreenHeight / 2) - (window.Height / 2);
             }
+            });
         }
 
         public void ResizeWindow()

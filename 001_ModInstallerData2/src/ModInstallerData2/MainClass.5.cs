@@ -250,7 +250,7 @@ namespace ModInstallerData2 {
 
                         if (!onlyInform && different) {
                             string folder = System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(SharedFunctions.BaseDir + name));
-                            if (MatchRules(name, folder, ref zipsToDownload)) {
+                            if (CheckZipRules(name, folder, xRules, zipsToDownload)) {
                                 pathsToBackup.Add(name);
                                 if (!unzipFolders.Contains(folder) && folder != "")
                                     unzipFolders.Add(folder);

@@ -537,7 +537,7 @@ namespace ModInstallerData2
         public static readonly string versionL = "20220402-1300";
         public static readonly string version = versionL + " NET6.0-Windows SC UOTA, Codename: \"Adventure continues...\"";
 
-        private void RestorePatchFiles()
+        private void RestoreAfterVerify()
         {
             if (enablePackHash)
             {

@@ -253,6 +253,7 @@ public partial class MainClass
         sharedFunctions.Packages = [];
         categories = [];
         listViewButton = [];
+        ic.ItemsSource = listViewButton;
 
         tempDir = Path.GetTempPath() + "ModInstallerTemp\\";
         cachedPics = [];
@@ -369,7 +370,7 @@ public partial class MainClass
         window!.IsEnabled = false;
         headerPictureViewerBg.Visibility = Visibility.Visible;
 
-        string idd = showDialogLoading(
+        Window idd = showDialogLoading(
             Languages.GetString(75890), Languages.GetString(50970),
             "", "", "");
 
@@ -511,6 +512,8 @@ public partial class MainClass
 
             Logging.Write("Packages loaded!");
             LoadSettings();
+            LoadCategories();
+            BuildPackagesDependencies();
 
             if (debug)
             {
@@ -557,7 +560,7 @@ public partial class MainClass
                 // Start file watcher
                 if (watchModifiedFiles)
                 {
-                    StartWatchingForModifiedFiles();
+                    WatchModifiedFilesDir();
                     ReloadModifiedPackages();
                 }
             }
@@ -627,11 +630,13 @@ public partial class MainClass
 
             if (OnlySaves)
             {
+                idd.Close();
                 ViewSave();
                 return;
             }
 
             update_button.Visibility = Visibility.Collapsed;
+            Updater(true, update_button);
             if (File.Exists(SharedFunctions.BaseDir + "ModInstaller_up.exe"))
             {
                 UpdaterHandling.CheckLastEdited();
@@ -652,6 +657,7 @@ public partial class MainClass
 
             TaskbarStatus(2);
 
+            idd.Close();
             idd = showDialogLoading(
                 Languages.GetString(75890), Languages.GetString(40223),
                 $"{Languages.GetString(49911)}\n{Languages.GetString(49912)}\n{Languages.GetString(49913)}", "", "");
@@ -869,13 +875,16 @@ public partial class MainClass
                 switch (args.ProgressPercentage)
                 {
                     case 1:
-                        showDialogLoading(Languages.GetString(75890), Languages.GetString(90104), idd);
+                        idd.Close();
+                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(90104));
                         break;
                     case 2:
-                        showDialogLoading(Languages.GetString(75890), Languages.GetString(75891), idd);
+                        idd.Close();
+                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(75891));
                         break;
                     case 3:
-                        showDialogLoading(Languages.GetString(75890), Languages.GetString(49910), idd);
+                        idd.Close();
+                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(49910));
                         break;
                 }
             };
@@ -914,12 +923,12 @@ public partial class MainClass
 
                 RefreshPackages(true, true);
 
-                showDialogLoading(Languages.GetString(75890), Languages.GetString(50002), idd);
+                idd.Close();
                 Logging.Write("Packages loaded.");
 
                 if (argumentLoadPreset != "")
                 {
-                    LoadPreset(argumentLoadPreset, false);
+                    PresetImportExport(false, argumentLoadPreset);
                 }
             };
 
