@@ -19,20 +19,25 @@ namespace ModInstallerData
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + text;
             lock (logLock)
             {
-                try
+                // a log file that went away is opened anew once
+                for (int attempt = 0; attempt < 2; attempt++)
                 {
-                    if (logName == "")
+                    try
                     {
-                        string dir = string.IsNullOrEmpty(SharedFunctions.BaseDir) ? AppContext.BaseDirectory : SharedFunctions.BaseDir;
-                        string file = Path.Combine(dir, "ModInstaller.log");
-                        File.AppendAllText(file, "");
-                        logName = file;
+                        if (logName == "")
+                        {
+                            string dir = string.IsNullOrEmpty(SharedFunctions.BaseDir) ? AppContext.BaseDirectory : SharedFunctions.BaseDir;
+                            string file = Path.Combine(dir, "ModInstaller.log");
+                            File.AppendAllText(file, "");
+                            logName = file;
+                        }
+                        File.AppendAllText(logName, line + Environment.NewLine);
+                        break;
                     }
-                    File.AppendAllText(logName, line + Environment.NewLine);
-                }
-                catch (Exception)
-                {
-                    logName = "";
+                    catch (Exception)
+                    {
+                        logName = "";
+                    }
                 }
             }
             if (console)
