@@ -13,7 +13,7 @@ namespace ModInstallerData.Tests
 
         public TestFolder()
         {
-            Directory.CreateDirectory(Dir);
+            Directory.CreateDirectory(Path.Combine(Dir, "ModifiedFilesFC6"));
             SharedFunctions.BaseDir = Dir;
         }
 

@@ -26,6 +26,7 @@ namespace ModInstallerData2
         /// <summary>The MD5 list of the packages: ModifiedFilesFC6\ModifiedFilesFC6.md5 ("hash *file" lines).</summary>
         private void LoadAndParseHashesMD5()
         {
+            // the first step of loading: later changes of the packages' folder are reloaded
             packagesLoadTime = DateTime.UtcNow;
             sharedFunctions.AMD5Files.Dict.Clear();
             string dir = sharedFunctions.FCModifiedFiles;
@@ -122,14 +123,18 @@ namespace ModInstallerData2
             ShowConflictingPackages(true);
         }
 
-        /// <summary>Packages dropped into ModifiedFilesFC6 while the list was loading: the watcher started after them, so reload.</summary>
+        /// <summary>
+        /// Packages dropped into ModifiedFilesFC6 while the list was loading: the watcher started after them,
+        /// so they are handed to it as a change of the newest package file.
+        /// </summary>
         private void ReloadModifiedPackages()
         {
-            if (Directory.GetLastWriteTimeUtc(SharedFunctions.BaseDir + sharedFunctions.FCModifiedFiles) > packagesLoadTime)
+            string dir = SharedFunctions.BaseDir + sharedFunctions.FCModifiedFiles;
+            FileInfo? newest = new DirectoryInfo(dir).GetFiles().OrderByDescending(f => f.LastWriteTimeUtc).FirstOrDefault();
+            if (newest != null && Directory.GetLastWriteTimeUtc(dir) > packagesLoadTime)
             {
-                Logging.Write("Packages changed while loading, reloading...");
-                LoadSettings();
-                LoadPackages();
+                Logging.Write("Packages changed while loading.");
+                OnModifiedFilesDirChanged(this, new FileSystemEventArgs(WatcherChangeTypes.Changed, dir, newest.Name));
             }
         }
 
