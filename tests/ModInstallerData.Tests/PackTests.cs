@@ -88,13 +88,15 @@ namespace ModInstallerData.Tests
         private string Text(string fatPath, string name) => Encoding.UTF8.GetString(shared.GetFileFromDat(fatPath, name));
 
         [Fact]
-        public void PacksPairsFromZipGameArchiveAndHd()
+        public void PacksTwoPackagesFromZipGameArchiveAndHd()
         {
             Package("a.a3", new XElement("PackageInfo", new XElement("Name", "A"),
                 new XElement("Options", new XElement("Option", new XAttribute("ID", "color"), new XElement("Value", "red"), new XElement("Value", "blue"))),
-                new XElement("Pairs", Pair("files/{color}.txt", "mods\\color.txt"), Pair("rpg\\scope.txt", "mods\\scope.txt", "\\worlds\\installpkg.fat"),
-                    Pair("hd.txt", "hd\\new.txt", hd: true))),
-                ("files/red.txt", "RED"), ("files/blue.txt", "BLUE"), ("hd.txt", "HD"));
+                new XElement("Pairs", Pair("files/{color}.txt", "mods\\color.txt"))),
+                ("files/red.txt", "RED"), ("files/blue.txt", "BLUE"));
+            Package("b.a3", new XElement("PackageInfo", new XElement("Name", "B"),
+                new XElement("Pairs", Pair("rpg\\scope.txt", "mods\\scope.txt", "\\worlds\\installpkg.fat"), Pair("hd.txt", "hd\\new.txt", hd: true))),
+                ("hd.txt", "HD"));
             shared.Packages[0].Options[0].OptionSelected = 1;
 
             Assert.Equal(100, shared.Pack(false, true, ""));
@@ -102,7 +104,7 @@ namespace ModInstallerData.Tests
             Assert.Equal("BLUE", Text(fat, "mods\\color.txt"));
             Assert.Equal("from dat", Text(fat, "mods\\scope.txt"));
             Assert.Equal("kept", Text(fat, "old\\kept.txt"));
-            Assert.Contains("A (a.a3)", Text(fat, "modinstaller\\credits.txt"));
+            Assert.Contains("A (a.a3)\nB (b.a3)", Text(fat, "modinstaller\\credits.txt"));
             string hd = Path.Combine(shared.DataDir, "patch_hd.fat");
             Assert.Equal("HD", Text(hd, "hd\\new.txt"));
             Assert.Equal("hd", Text(hd, "hd\\old.txt"));

@@ -56,8 +56,15 @@ namespace ModInstallerData2
                 Logging.Write("No record of installed packages.");
                 return;
             }
-            using FileStream stream = new FileStream(record, FileMode.Open, FileAccess.Read);
-            Logging.Write("Packages installed by the last pack: " + stream.ReadValueS32() + "; files to delete: " + toDeleteFiles.Count);
+            try
+            {
+                using FileStream stream = new FileStream(record, FileMode.Open, FileAccess.Read);
+                Logging.Write("Packages installed by the last pack: " + stream.ReadValueS32() + "; files to delete: " + toDeleteFiles.Count);
+            }
+            catch (Exception e)
+            {
+                Logging.Write("The record of installed packages can't be read." + SharedFunctions.devNote + e.Message);
+            }
         }
 
         /// <summary>Debug log of the MD5 of every backup and of its original.</summary>
