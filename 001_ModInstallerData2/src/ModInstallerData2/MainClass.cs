@@ -824,7 +824,7 @@ public partial class MainClass
                         {
                             string filesToFinal = "";
                             int i = 0;
-                            int firstIndex = j == 0 ? 0 : 8;
+                            int firstIndex = j * 8;
                             foreach (string file in files)
                             {
                                 if (i < firstIndex)
