@@ -92,7 +92,8 @@ namespace ModInstallerData.Tests
         {
             Package("a.a3", new XElement("PackageInfo", new XElement("Name", "A"),
                 new XElement("Options", new XElement("Option", new XAttribute("ID", "color"), new XElement("Value", "red"), new XElement("Value", "blue"))),
-                new XElement("Pairs", Pair("files/{color}.txt", "mods\\color.txt"))),
+                new XElement("Pairs", Pair("files/{color}.txt", "mods\\color.txt"),
+                    new XElement("Pair", new XElement("Source", "files/red.txt"), new XElement("Target", "mods\\red.txt"), new XElement("Option", new XAttribute("ID", "color"), new XAttribute("Value", "0"))))),
                 ("files/red.txt", "RED"), ("files/blue.txt", "BLUE"));
             Package("b.a3", new XElement("PackageInfo", new XElement("Name", "B"),
                 new XElement("Pairs", Pair("rpg\\scope.txt", "mods\\scope.txt", "\\worlds\\installpkg.fat"), Pair("hd.txt", "hd\\new.txt", hd: true))),
@@ -103,6 +104,7 @@ namespace ModInstallerData.Tests
 
             Assert.Equal("BLUE", Text(fat, "mods\\color.txt"));
             Assert.Equal("from dat", Text(fat, "mods\\scope.txt"));
+            Assert.Throws<FileNotFoundException>(() => shared.GetFileFromDat(fat, "mods\\red.txt"));
             Assert.Equal("kept", Text(fat, "old\\kept.txt"));
             Assert.Contains("A (a.a3)\nB (b.a3)", Text(fat, "modinstaller\\credits.txt"));
             string hd = Path.Combine(shared.DataDir, "patch_hd.fat");
