@@ -14,13 +14,6 @@ namespace ModInstallerData
     {
         private const string creditsEntry = "modinstaller\\credits.txt";
 
-        /// <summary>One entry of a game archive that the selected packages write.</summary>
-        private class PackedFile
-        {
-            public string Target;
-            public byte[] Data;
-        }
-
         /// <summary>
         /// Writes the selected packages into patch.fat/.dat (and patch_hd when a pair asks for it), always
         /// starting from the original (.rtroBak, made once). Returns 100 packed, 0 cancelled, 2 patch.fat
@@ -45,10 +38,11 @@ namespace ModInstallerData
             {
                 Backup(fat);
                 string hdFat = Path.Combine(DataDir, HDFileName.TrimStart('\\'));
-                Dictionary<ulong, PackedFile> main = new Dictionary<ulong, PackedFile>();
-                Dictionary<ulong, PackedFile> hd = new Dictionary<ulong, PackedFile>();
+                // entries the selected packages write, by name hash
+                Dictionary<ulong, byte[]> main = new Dictionary<ulong, byte[]>();
+                Dictionary<ulong, byte[]> hd = new Dictionary<ulong, byte[]>();
                 Dictionary<string, string> fieldOwners = new Dictionary<string, string>();
-                List<(Package package, XElement replace)> replaces = new List<(Package, XElement)>();
+                List<XElement> replaces = new List<XElement>();
                 List<Package> packed = new List<Package>();
                 ConfigIDCheckerDuplicated.Clear();
 
@@ -80,7 +74,7 @@ namespace ModInstallerData
                             byte[] data = pair.FromDatFile != ""
                                 ? GetFileFromDat(OriginalArchive(pair.FromDatFile), source)
                                 : (archive.GetEntry(source) ?? throw new FileNotFoundException(source + " is not in " + package.Filename)).ReadAll();
-                            (pair.UseHD ? hd : main)[Helpers.FileNameToHash(target)] = new PackedFile { Target = target, Data = data };
+                            (pair.UseHD ? hd : main)[Helpers.FileNameToHash(target)] = data;
                         }
                     }
 
@@ -100,7 +94,7 @@ namespace ModInstallerData
                                 fieldOwners[key] = package.Name;
                             }
                         }
-                        replaces.Add((package, replace));
+                        replaces.Add(replace);
                     }
                     packed.Add(package);
                 }
@@ -111,7 +105,7 @@ namespace ModInstallerData
                     return 5;
                 }
 
-                foreach ((Package package, XElement replace) in replaces)
+                foreach (XElement replace in replaces)
                 {
                     ApplyReplace(replace, main, fat + RtroBak);
                 }
@@ -119,7 +113,7 @@ namespace ModInstallerData
                 if (packCredits)
                 {
                     string credits = "Packed by Mod Installer " + version + "\n" + string.Join("\n", packed.Select(p => p.Name + " (" + p.Filename + ")"));
-                    main[Helpers.FileNameToHash(creditsEntry)] = new PackedFile { Target = creditsEntry, Data = Encoding.UTF8.GetBytes(credits) };
+                    main[Helpers.FileNameToHash(creditsEntry)] = Encoding.UTF8.GetBytes(credits);
                 }
 
                 WriteArchive(fat + RtroBak, fat, main);
@@ -264,11 +258,11 @@ namespace ModInstallerData
         }
 
         /// <summary>Sets the fields a Replace names in its binary object file (packed before or original).</summary>
-        private void ApplyReplace(XElement replace, Dictionary<ulong, PackedFile> main, string originalFat)
+        private void ApplyReplace(XElement replace, Dictionary<ulong, byte[]> main, string originalFat)
         {
             string target = replace.Attribute("RequiredFile").Value.Replace('/', '\\').ToLowerInvariant();
             ulong hash = Helpers.FileNameToHash(target);
-            byte[] data = main.TryGetValue(hash, out PackedFile packed) ? packed.Data : GetFileFromDat(originalFat, target);
+            byte[] data = main.TryGetValue(hash, out byte[] packed) ? packed : GetFileFromDat(originalFat, target);
 
             BinaryObjectFile bof = new BinaryObjectFile();
             bof.Deserialize(new MemoryStream(data));
@@ -285,7 +279,7 @@ namespace ModInstallerData
             }
             MemoryStream output = new MemoryStream();
             bof.Serialize(output);
-            main[hash] = new PackedFile { Target = target, Data = output.ToArray() };
+            main[hash] = output.ToArray();
         }
 
         private static IEnumerable<BinaryObject> AllObjects(BinaryObject obj)
@@ -307,14 +301,14 @@ namespace ModInstallerData
         }
 
         /// <summary>Writes the original archive's entries with the packed ones put in (replaced or added).</summary>
-        private static void WriteArchive(string originalFat, string fat, Dictionary<ulong, PackedFile> packed)
+        private static void WriteArchive(string originalFat, string fat, Dictionary<ulong, byte[]> packed)
         {
             BigFile original = BigFile.Read(originalFat);
             using FileStream originalDat = File.OpenRead(BigFile.DatPathFor(originalFat));
             IEnumerable<KeyValuePair<ulong, byte[]>> files = original.Entries
                 .Where(e => !packed.ContainsKey(e.NameHash))
                 .Select(e => new KeyValuePair<ulong, byte[]>(e.NameHash, BigFile.ReadEntry(originalDat, e)))
-                .Concat(packed.Select(p => new KeyValuePair<ulong, byte[]>(p.Key, p.Value.Data)));
+                .Concat(packed);
             BigFile.Write(fat, BigFile.DatPathFor(fat), files);
         }
 
