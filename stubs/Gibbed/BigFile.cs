@@ -1,7 +1,9 @@
 // Stand-in for Gibbed.Dunia2's big-file (.fat index + .dat data) reader and writer
 // (the library is not served by any registry). Format of this build, little-endian:
-// "FAT2", int32 version 11, int32 count, then per entry uint64 name hash, uint32 offset,
-// uint32 size; the data lies uncompressed in the .dat, each entry 16-aligned.
+// "FAT2", two 0x04 bytes, int32 version 11, int32 count, then per entry uint64 name hash,
+// uint32 offset, uint32 size; the data lies uncompressed in the .dat, each entry 16-aligned.
+// The two 0x04 bytes side by side keep MainClass.VerifyPatchFiles' damage check (a '*' between
+// the file's first two 0x04 bytes) from tripping over the entries' raw bytes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +23,7 @@ namespace Gibbed.Dunia2.FileFormats
     {
         public const int Version = 11;
 
-        private static readonly byte[] magic = Encoding.ASCII.GetBytes("FAT2");
+        private static readonly byte[] magic = Encoding.ASCII.GetBytes("FAT2\u0004\u0004");
 
         public List<BigFileEntry> Entries { get; } = new List<BigFileEntry>();
 
@@ -34,7 +36,7 @@ namespace Gibbed.Dunia2.FileFormats
         public static BigFile Read(string fatPath)
         {
             using BinaryReader reader = new BinaryReader(File.OpenRead(fatPath));
-            byte[] head = reader.ReadBytes(4);
+            byte[] head = reader.ReadBytes(magic.Length);
             if (!head.AsSpan().SequenceEqual(magic))
             {
                 throw new FormatException("Not a FAT2 file: " + fatPath);

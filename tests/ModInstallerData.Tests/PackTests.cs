@@ -139,6 +139,7 @@ namespace ModInstallerData.Tests
             string hex = XDocument.Load(xml).Root!.Descendants().First(e => e.Attribute("hash")!.Value == "2C114A0D").Value;
 
             Assert.Equal(1.5f, Helpers.FloatFromHexString(Helpers.ReverseHexString(hex)));
+            Assert.Equal(0f, Helpers.FloatFromHexString(Helpers.ReverseHexString("0")));
         }
 
         [Fact]
@@ -162,7 +163,7 @@ namespace ModInstallerData.Tests
         }
 
         [Fact]
-        public void CancelLeavesTheBackupAndRestoreBringsTheOriginalBack()
+        public void CancelKeepsTheEarlierPackAndRestoreBringsTheOriginalBack()
         {
             byte[] original = File.ReadAllBytes(fat);
             Package("a.a3", new XElement("PackageInfo", new XElement("Name", "A"), new XElement("Pairs", Pair("x.txt", "mods\\x.txt"))), ("x.txt", "X"));
@@ -171,7 +172,7 @@ namespace ModInstallerData.Tests
 
             SharedFunctions.cancelPacking = true;
             Assert.Equal(0, shared.Pack(false, false, ""));
-            Assert.Equal(original, File.ReadAllBytes(fat));
+            Assert.Equal("X", Text(fat, "mods\\x.txt"));
 
             SharedFunctions.cancelPacking = false;
             Assert.Equal(100, shared.Pack(false, false, ""));

@@ -45,6 +45,16 @@ namespace ModInstallerData.Tests
             Assert.Equal(("color", "color name", "Blue"), (option.OptionID, option.OptionName, option.OptionNames[1]));
         }
 
+        [Fact]
+        public void PackageWithOnlyAnOwnCategoryHasNoConfigCategory()
+        {
+            folder.Package("a.a3", new XElement("Name", "A"), new XElement("OwnCategory", "My mods"));
+
+            shared.ParseJson(false, new List<string>());
+
+            Assert.Equal(("My mods", null), (Load("a.a3").OwnCategory, Load("a.a3").Category));
+        }
+
         [Theory]
         [InlineData("Required", new[] { "b.a3" }, 2)]
         [InlineData("Required", new[] { "b.a3", "c.a3" }, 1)]

@@ -21,9 +21,13 @@ namespace ModInstallerData
             return hash;
         }
 
-        /// <summary>Reverses the byte order of a hex string: "0000C03F" → "3FC00000".</summary>
+        /// <summary>Reverses the byte order of a hex string: "0000C03F" → "3FC00000"; an odd length is padded to whole bytes ("0" → "00").</summary>
         public static string ReverseHexString(string hex)
         {
+            if (hex.Length % 2 == 1)
+            {
+                hex = "0" + hex;
+            }
             StringBuilder result = new StringBuilder(hex.Length);
             for (int i = hex.Length - 2; i >= 0; i -= 2)
             {

@@ -140,8 +140,9 @@ namespace ModInstallerData
         {
             ReadName(root);
             Description = root.Element("Description")?.Value ?? Description;
-            Category = root.Element("Category")?.Value.Trim() ?? Category;
             OwnCategory = root.Element("OwnCategory")?.Value;
+            // a package with only an OwnCategory has no config category
+            Category = root.Element("Category")?.Value.Trim() ?? (OwnCategory != null ? null : Category);
             DefaultInclude = IsTrue(root.Element("DefaultInclude"));
             Plus18 = IsTrue(root.Element("Plus18"));
             OnlyOne = (root.Element("OnlyOne")?.Value ?? "").Split(',').Select(s => s.Trim()).Where(s => s != "").ToList();

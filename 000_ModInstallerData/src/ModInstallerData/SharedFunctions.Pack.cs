@@ -50,8 +50,7 @@ namespace ModInstallerData
                 {
                     if (cancelPacking)
                     {
-                        Logging.Write("Packing cancelled, the game archive stays the original.");
-                        RestoreOnlyRtroBakBackup(true, fat + RtroBak, dat, fat);
+                        Logging.Write("Packing cancelled, nothing was changed.");
                         return 0;
                     }
                     if (enablePackHash && !package.HashMatch)

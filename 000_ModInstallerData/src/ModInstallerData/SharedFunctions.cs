@@ -40,7 +40,7 @@ namespace ModInstallerData
         public string[] savesFiles = { "1.save", "2.save", "3.save" };
 
         /// <summary>The game's patch.fat (data_final\pc\patch.fat), as chosen by the user.</summary>
-        public string FatPath;
+        public string FatPath = "";
 
         public List<Package> Packages = new List<Package>();
         public Dictionary<string, bool> IncludeFile = new Dictionary<string, bool>();

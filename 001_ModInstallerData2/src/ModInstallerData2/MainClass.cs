@@ -780,16 +780,17 @@ public partial class MainClass
 
                 if (files.Count > 0)
                 {
+                    List<string> warnings = new(files);
                     BackgroundWorker criticalErrors = new();
                     criticalErrors.DoWork += delegate
                     {
-                        foreach (string file in files)
+                        foreach (string file in warnings)
                         {
                             Logging.Write(file);
 
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                showDialog(Languages.GetString(40221), file);
+                                showDialog(Languages.GetString(40221), file, Languages.GetString(52086));
                             });
                         }
                     };
@@ -929,6 +930,7 @@ public partial class MainClass
                 if (argumentLoadPreset != "")
                 {
                     PresetImportExport(false, argumentLoadPreset);
+                    argumentLoadPreset = "";
                 }
             };
 
