@@ -1,10 +1,12 @@
 // Stand-in for HtmlRenderer.WPF's HtmlPanel (not served by any registry). A renderer is not
-// rebuilt: the panel shows the HTML it is given as plain text, so links are never clicked.
+// rebuilt: the panel shows the HTML it is given as plain text, in the colour its style gives the
+// body, with a line for each list item; links are never clicked.
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using TheArtOfDev.HtmlRenderer.Core.Entities;
 
 namespace TheArtOfDev.HtmlRenderer.WPF
@@ -36,15 +38,20 @@ namespace TheArtOfDev.HtmlRenderer.WPF
         /// <summary>Raised when a link is clicked; this stand-in has no clickable links.</summary>
         public event RoutedEventHandler<HtmlLinkClickedEventArgs>? LinkClicked;
 
-        /// <summary>The HTML document; shown without its style block and tags.</summary>
+        /// <summary>The HTML document; shown without its style block and tags, in the body's colour.</summary>
         public string? Text
         {
             get => text;
             set
             {
                 text = value;
+                Match bodyColor = Regex.Match(value ?? "", "\\bbody\\s*\\{[^}]*?(?<![-\\w])color\\s*:\\s*([^;}]+)", RegexOptions.IgnoreCase);
+                if (bodyColor.Success)
+                {
+                    textBlock.Foreground = (Brush)new BrushConverter().ConvertFromString(bodyColor.Groups[1].Value.Trim())!;
+                }
                 string plain = Regex.Replace(value ?? "", "<style[^>]*>.*?</style>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                plain = Regex.Replace(plain, "<br\\s*/?>|</p>|</li>|</tr>|</div>", Environment.NewLine, RegexOptions.IgnoreCase);
+                plain = Regex.Replace(plain, "<br\\s*/?>|</p>|<li\\b[^>]*>|</ul>|</tr>|</div>", Environment.NewLine, RegexOptions.IgnoreCase);
                 plain = Regex.Replace(plain, "<[^>]+>", "");
                 textBlock.Text = WebUtility.HtmlDecode(plain);
             }
