@@ -126,8 +126,8 @@ namespace FC6ModInstaller
 			var mainwin = System.Windows.Application.Current.MainWindow;
 			this.Height = mainwin.Height;
 			this.Width = this.Height * 2.5454;
-			this.Left = mainwin.Left + (mainwin.Width - this.ActualWidth) / 2;
-			this.Top = mainwin.Top + (mainwin.Height - this.ActualHeight) / 2;
+			this.Left = mainwin.Left + (mainwin.Width - this.Width) / 2;
+			this.Top = mainwin.Top + (mainwin.Height - this.Height) / 2;
 
 			(this.FindResource("fadein") as Storyboard).Begin();
 
@@ -147,6 +147,7 @@ namespace FC6ModInstaller
 				dispatcherTimer2.Tick += dispatcherTimer2_Tick;
 				dispatcherTimer2.Interval = new TimeSpan(0, 0, 5);
 				dispatcherTimer2.Start();
+				Closed += delegate { dispatcherTimer.Stop(); dispatcherTimer2.Stop(); };
 
 				this.Cursor = Cursors.Wait;
 
