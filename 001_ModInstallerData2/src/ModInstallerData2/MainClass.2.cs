@@ -127,6 +127,7 @@ namespace ModInstallerData2
                     catch (Exception ex)
                     {
                         Logging.Write("Error when verifying pack file!" + SharedFunctions.devNote + ex.ToString());
+                        possibleError = 1;
                     }
                 }
                 else
@@ -678,7 +679,7 @@ namespace ModInstallerData2
             {
                 Logging.Write("Trying to find the game via Uplay registry keys...");
                 string id = sharedFunctions.GetLauncherGameID("uplay");
-                RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Ubisoft\\Launcher\\Installs\\"+id, false);
+                using RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Ubisoft\\Launcher\\Installs\\"+id, false);
                 if (key != null)
                 {
                     object o = key.GetValue("InstallDir");

@@ -278,11 +278,12 @@ namespace ModInstallerData2
             }
 
             var packageName = "";
+            PackageArchive archive = null;
             try
             {
                 var hasInfo = false;
 
-                var archive = PackageArchive.LoadArchive(file);
+                archive = PackageArchive.LoadArchive(file);
                 foreach (var entry in archive.Entries)
                 {
                     if (entry.Name.ToLowerInvariant() is "info.xml" or "info_replace.xml" or "info_binary.xml")
@@ -366,6 +367,7 @@ namespace ModInstallerData2
             }
             catch (Exception ex)
             {
+                archive?.Dispose();
                 Logging.Write(SharedFunctions.devNote + ex.ToString());
 
                 showDialog(Languages.GetString(93651), Languages.GetString(13663, new LangRepl { { "file", fileName } }), Languages.GetString(52086), false);

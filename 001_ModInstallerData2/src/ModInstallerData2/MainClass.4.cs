@@ -402,7 +402,7 @@ namespace ModInstallerData2
 
 					string li = "";
 					string li_na = "";
-					FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
+					using FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
 					int count = IPFS.ReadValueS32();
 					for (int i = 0; i < count; i++)
 					{
@@ -466,6 +466,7 @@ namespace ModInstallerData2
 			}
 			if (action == 4 && showDialog(Languages.GetString(58603), Languages.GetString(39502), Languages.GetString(39552), true, Languages.GetString(49607)))
 			{
+				var selection = sharedFunctions.Packages.Select(p => (p, p.Include, p.State, p.Options.Select(po => po.OptionSelected).ToList())).ToList();
 				try
 				{
 					//Uncheck all options.
@@ -474,7 +475,7 @@ namespace ModInstallerData2
 						p.Include = false;
 						p.State = 0;
 					}
-					FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
+					using FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
 					int count = IPFS.ReadValueS32();
 					for (int i = 0; i < count; i++)
 					{
@@ -516,6 +517,13 @@ namespace ModInstallerData2
 				catch (Exception e)
 				{
 					Logging.Write("Error when reading installed packages." + SharedFunctions.devNote + e.ToString());
+					foreach (var (p, include, state, options) in selection)
+					{
+						p.Include = include;
+						p.State = state;
+						for (int k = 0; k < options.Count; k++) { p.Options[k].OptionSelected = options[k]; }
+					}
+					showDialog(Languages.GetString(58603), Languages.GetString(58604), Languages.GetString(52086));
 				}
 			}
 		}

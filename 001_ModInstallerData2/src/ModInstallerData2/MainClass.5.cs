@@ -279,6 +279,11 @@ namespace ModInstallerData2 {
                             res = res.Split(' ')[0];
 
                             UpdaterDownload(SharedFunctions.BaseDir + v, "https://updates.installer.example/files/" + v, res);
+                            if (SharedFunctions.cancelPacking) {
+                                Logging.Write("User cancelled updating.");
+                                error = "cancelled";
+                                return;
+                            }
                             if (!File.Exists(SharedFunctions.BaseDir + v)) {
                                 Logging.Write("Downloading was not successfull.");
                                 error = "down err";
@@ -375,6 +380,7 @@ namespace ModInstallerData2 {
                     if (error == "cancelled") {
                         showDialog(Languages.GetString(87025), Languages.GetString(68003), Languages.GetString(52086),
                             false, "", false, true, false);
+                        watchModifiedFiles = true;
                         return;
                     }
                     if (error != "") {

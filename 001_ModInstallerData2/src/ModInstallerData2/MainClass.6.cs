@@ -179,8 +179,8 @@ namespace ModInstallerData2
                 Logging.Write("SightEditor - Custom sight package found!", false);
             }
 
-            // This check runs after the main controls are hidden. The log line records that
-            // patch.fat was not found.
+            // This check runs after the main controls are hidden, so it puts the main view back.
+            // The log line records that patch.fat was not found.
             if (!enablePackHash)
             {
                 showDialog(Languages.GetString(47012), Languages.GetString(17749, new LangRepl()
@@ -190,6 +190,7 @@ namespace ModInstallerData2
                 }),
                 Languages.GetString(52086), false, "", false, true, false);
                 Logging.Write("patch.fat was not found.", false);
+                SightEditorClose(mainControls, sightsEditorControls, sightsList);
                 return;
             }
 
@@ -390,6 +391,13 @@ namespace ModInstallerData2
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
 
+                if (ea.Error != null)
+                {
+                    Logging.Write("SightEditor - Can't read the sights!" + SharedFunctions.devNote + ea.Error, false);
+                    showDialog(Languages.GetString(47012), Languages.GetString(55412), Languages.GetString(52086), false, "", false, true, false);
+                    SightEditorClose(mainControls, sightsEditorControls, sightsList);
+                    return;
+                }
                 sightsList.ItemsSource = sightEntries;
                 Logging.Write("SightEditor - Opened.", false);
             };

@@ -162,6 +162,7 @@ namespace ModInstallerData2
             if (singleOrDefault is null)
             {
                 Logging.Write("Picture " + picture + " was not found in " + packageFilename);
+                archive.Dispose();
                 return picture;
             }
             singleOrDefault.ExtractToFile(fileOut, true);
@@ -196,8 +197,8 @@ namespace ModInstallerData2
             {
                 gameNicknameLower = "_nd";
             }
-            Stream manifestResourceStream = assembly.GetManifestResourceStream(assembly.GetName().Name + ".Resources.tx_picture_outer" + gameNicknameLower + ".png");
-            FileStream fileStreamOut = new FileStream(fileOut, FileMode.Create);
+            using Stream manifestResourceStream = assembly.GetManifestResourceStream(assembly.GetName().Name + ".Resources.tx_picture_outer" + gameNicknameLower + ".png");
+            using FileStream fileStreamOut = new FileStream(fileOut, FileMode.Create);
             manifestResourceStream.CopyTo(fileStreamOut);
             fileStreamOut.Close();
             cachedPics.Add(fileOut);

@@ -31,7 +31,7 @@ namespace ModInstallerData2
 				var worker = new BackgroundWorker();
                 worker.DoWork += (o, ea) =>
 				{
-					var archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
+					using var archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
 					var entry = archive.Entries.Where(a => a.FullName.ToLowerInvariant() == "saves.xml").SingleOrDefault();
 
 					if (entry != null)
@@ -141,6 +141,11 @@ namespace ModInstallerData2
 					waiter.Close();
 					headerPictureViewerBg.Visibility = Visibility.Hidden;
 					window.IsEnabled = true;
+					if (ea.Error != null)
+					{
+						Logging.Write("Can't load saves!" + SharedFunctions.devNote + ea.Error);
+						showDialog(Languages.GetString(47110), Languages.GetString(44002), Languages.GetString(52086));
+					}
 					savesList.ItemsSource = buttons;
 					Logging.Write("Saves loaded.");
 				};
@@ -174,6 +179,7 @@ namespace ModInstallerData2
 			if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
 				string pth = dialog.SelectedPath + "\\";
+				string oldPath = profilePath, oldPlatform = platformType;
 				// Yes / No check launcher mode
 				if (showDialog(Languages.GetString(98501), Languages.GetString(77410), Languages.GetString(99745), yesno: true, Languages.GetString(20013),
 					showchoice: false, createExtraButton: true))
@@ -207,6 +213,8 @@ namespace ModInstallerData2
 				}
 				else
 				{
+					profilePath = oldPath;
+					platformType = oldPlatform;
 					SelectProfilePath(profilePathB);
 				}
 			}
@@ -232,7 +240,7 @@ namespace ModInstallerData2
 			string name;
 			if (showInputDialog(Languages.GetString(45630), Languages.GetString(44522), Languages.GetString(77586), Languages.GetString(65869), out name))
 			{
-                ZipArchive archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
+                using ZipArchive archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
                 var entry = archive.Entries.Where(a => a.FullName.ToLowerInvariant() == "saves.xml").SingleOrDefault();
 
                 if (entry != null)
@@ -298,7 +306,7 @@ namespace ModInstallerData2
 			if (showDialog(Languages.GetString(88024), Languages.GetString(70558, new LangRepl() { { "savegame", name } }), Languages.GetString(39552),
 				yesno: true, Languages.GetString(49607), showchoice: false, createExtraButton: true))
 			{
-				ZipArchive archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
+				using ZipArchive archive = ZipFile.Open(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile, ZipArchiveMode.Update);
 				var entry = archive.Entries.Where(a => a.FullName.ToLowerInvariant() == "saves.xml").SingleOrDefault();
 
 				if (entry != null)
@@ -343,7 +351,7 @@ namespace ModInstallerData2
 			{
 				try
 				{
-					ZipArchive archive = ZipFile.OpenRead(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile);
+					using ZipArchive archive = ZipFile.OpenRead(SharedFunctions.BaseDir + sharedFunctions.FCSavesFile);
 					var entry = archive.Entries.Where(a => a.FullName.ToLowerInvariant() == "saves.xml").SingleOrDefault();
 
 					if (entry != null)

@@ -587,6 +587,7 @@ public partial class MainClass
                         catch (Exception ex)
                         {
                             Logging.Write($"Can't delete file: {filename}.{SharedFunctions.devNote}{ex}");
+                            break;
                         }
                     }
                 }
@@ -611,6 +612,7 @@ public partial class MainClass
                             catch (Exception ex)
                             {
                                 Logging.Write($"Can't delete file: {filename}.{SharedFunctions.devNote}{ex}");
+                                break;
                             }
                         }
                     }
@@ -664,6 +666,7 @@ public partial class MainClass
 
             BackgroundWorker worker = new();
             worker.WorkerReportsProgress = true;
+            worker.WorkerSupportsCancellation = true;
 
             worker.DoWork += delegate
             {

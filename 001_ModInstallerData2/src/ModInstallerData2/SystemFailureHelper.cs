@@ -35,6 +35,7 @@ namespace ModInstallerData2
                         {new ByteArrayContent(File.ReadAllBytes(Logging.logName)) , "file", "file" }
                 };
                 using var result = await client.PostAsync("https://logs.example/logs/logs.php", content);
+                result.EnsureSuccessStatusCode();
                 warn.Close();
                 logSent = true;
                 if (header.GetType() == typeof(TextBlock)) ((TextBlock)header).Text = "LOG SENT";
@@ -68,15 +69,15 @@ namespace ModInstallerData2
             if (gameType == GameType.MM7 || gameType == GameType.MM6 || gameType == GameType.MM8)
             {
                 wnd.Height = mainWindow.Height;
-                wnd.Width = wnd.Width;
+                wnd.Width = mainWindow.Width;
             }
             else
             {
                 wnd.Height = mainWindow.Height - 300;
                 wnd.Width = wnd.Height * 2.5454;
             }
-            wnd.Left = mainWindow.Left + (mainWindow.Width - wnd.ActualWidth) / 2;
-            wnd.Top = mainWindow.Top + (mainWindow.Height - wnd.ActualHeight) / 2;
+            wnd.Left = mainWindow.Left + (mainWindow.Width - wnd.Width) / 2;
+            wnd.Top = mainWindow.Top + (mainWindow.Height - wnd.Height) / 2;
             if (Logging.logName == "")
             {
                 button_1.Content = "CLOSE";
