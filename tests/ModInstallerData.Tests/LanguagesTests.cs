@@ -23,7 +23,7 @@ namespace ModInstallerData.Tests
                 dir = Path.GetDirectoryName(dir)!;
             }
             string bin = folder.PathOf("ModInstaller.bin");
-            ZipFile.CreateFromDirectory(Path.Combine(dir, "002_FC6ModInstaller", "ModInstaller"), bin);
+            ZipFile.CreateFromDirectory(Path.Combine(dir, "FC6ModInstaller", "ModInstaller"), bin);
             using ZipArchive zip = ZipFile.Open(bin, ZipArchiveMode.Update);
             using StreamWriter writer = new StreamWriter(zip.CreateEntry("languages/de.xml").Open());
             writer.Write("<Language Code=\"de\" Name=\"Deutsch\"><String ID=\"39552\">JA</String></Language>");
