@@ -253,7 +253,7 @@ namespace ModInstallerData2
 
             fInfo.cbSize = Convert.ToUInt32(Marshal.SizeOf(typeof(FLASHWINFO)));
             fInfo.hwnd = interopWindow.Handle;
-            fInfo.dwFlags = (15) | 0;
+            fInfo.dwFlags = FLASHW_ALL | FLASHW_TIMERNOFG;
             fInfo.uCount = uint.MaxValue;
 
             FlashWindowEx(ref fInfo);

@@ -241,7 +241,7 @@ namespace ModInstallerData2
         /// <param name="term">The search term</param>
         public void SearchPackages(TextBox term)
         {
-            if (term.Text.Length > 2)
+            if (term.Text.Length > minCharsToSearch)
             {
                 searchTerm = term.Text;
                 UpdateList();
@@ -249,7 +249,7 @@ namespace ModInstallerData2
             }
             else
             {
-                if ((term.Text.Length == 2 && term.Text.Length < searchTerm.Length))
+                if ((term.Text.Length == minCharsToSearch && term.Text.Length < searchTerm.Length))
                 {
                     searchTerm = term.Text;
                     UpdateList();

@@ -37,7 +37,7 @@ namespace ModInstallerData2
 					ButtonContent = "Select by system",
 					ButtonID = "0",
 					ButtonOtherData = "",
-					ButtonState = 1,
+					ButtonState = LBState.Selected,
 					ButtonStyle = Application.Current.FindResource("ListButton") as Style
 				});
 				int i = 1;
@@ -48,7 +48,7 @@ namespace ModInstallerData2
 						ButtonContent = lang.Value,
 						ButtonID = i.ToString(),
 						ButtonOtherData = lang.Key,
-						ButtonState = 0,
+						ButtonState = LBState.Nothing,
 						ButtonStyle = Application.Current.FindResource("ListButton") as Style
 					});
 					i++;
@@ -62,7 +62,7 @@ namespace ModInstallerData2
 						ButtonContent = "Default",
 						ButtonID = "0",
 						ButtonOtherData = "",
-						ButtonState = 1,
+						ButtonState = LBState.Selected,
 						ButtonStyle = Application.Current.FindResource("ListButton") as Style
 					});
 					i = 1;
@@ -74,7 +74,7 @@ namespace ModInstallerData2
 							ButtonContent = f.Name,
 							ButtonID = i.ToString(),
 							ButtonOtherData = "_" + psp,
-							ButtonState = 0,
+							ButtonState = LBState.Nothing,
 							ButtonStyle = Application.Current.FindResource("ListButton") as Style
 						});
 						i++;
@@ -99,9 +99,9 @@ namespace ModInstallerData2
 		{
 			for (int i = 0; i < fric_ic.Items.Count; i++)
 			{
-				(fric_ic.Items[i] as ListButton).ButtonState = 0;
+				(fric_ic.Items[i] as ListButton).ButtonState = LBState.Nothing;
 			}
-			(fric_ic.Items[selIndx] as ListButton).ButtonState = 1;
+			(fric_ic.Items[selIndx] as ListButton).ButtonState = LBState.Selected;
 			string selected = (fric_ic.Items[selIndx] as ListButton).ButtonOtherData;
 			if (act == 0)
 			{

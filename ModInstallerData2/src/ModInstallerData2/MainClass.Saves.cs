@@ -128,7 +128,7 @@ namespace ModInstallerData2
 						{
 							ButtonContent = item.Value.Name,
 							ButtonID = item.Value.Index.ToString(),
-							ButtonState = 0,
+							ButtonState = LBState.Nothing,
 							ButtonStyle = System.Windows.Application.Current.FindResource("ListButton") as Style
 						});
 					}

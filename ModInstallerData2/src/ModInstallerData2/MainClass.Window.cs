@@ -508,7 +508,7 @@ namespace ModInstallerData2
             //Disable maximizing
             var helper = new WindowInteropHelper(window);
             var windowLong = GetWindowLong(helper.Handle, GWL_STYLE);
-            SetWindowLong(helper.Handle, GWL_STYLE, windowLong & ~0x00010000);
+            SetWindowLong(helper.Handle, GWL_STYLE, windowLong & ~WS_MAXIMIZEBOX);
         }
 
         public void WatchModifiedFilesDir()

@@ -1135,7 +1135,7 @@ public partial class MainClass
         else
         {
             int listIndex = 0;
-            if (searchTerm.Length <= 2)
+            if (searchTerm.Length <= minCharsToSearch)
             {
                 for (int categoryIndex = 0; categoryIndex < categories.Count; categoryIndex++)
                 {
@@ -1150,7 +1150,7 @@ public partial class MainClass
                         {
                             ButtonContent = categories[categoryIndex].Name,
                             ButtonID = "category-" + categories[categoryIndex].ListID,
-                            ButtonState = 0,
+                            ButtonState = LBState.Nothing,
                             ButtonStyle = Application.Current.FindResource("ListButtonHeader") as Style,
                             ButtonIsCollapsed = categories[categoryIndex].IsCollapsed
                         });
