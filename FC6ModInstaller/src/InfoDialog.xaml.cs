@@ -10,7 +10,7 @@ namespace FC6ModInstaller
 {
 	public partial class InfoDialog : Window
 	{
-		private bool? resultd;
+		private bool? result;
 		private bool animStart = true;
 		private bool canClose;
 		private double progress = 50;
@@ -78,13 +78,13 @@ namespace FC6ModInstaller
 
 		private void button_ok_Click(object sender, RoutedEventArgs e)
 		{
-			resultd = true;
+			result = true;
 			this.Close();
 		}
 
 		private void button_nok_Click(object sender, RoutedEventArgs e)
 		{
-			resultd = false;
+			result = false;
 			this.Close();
 		}
 
@@ -161,7 +161,7 @@ namespace FC6ModInstaller
 
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			if (resultd.HasValue)
+			if (result.HasValue)
 			{
 				if (animStart)
 				{
@@ -176,8 +176,8 @@ namespace FC6ModInstaller
 		private void CloseWindow(object sender, EventArgs e)
 		{
 			canClose = true;
-			if (resultd.HasValue)
-				DialogResult = resultd;
+			if (result.HasValue)
+				DialogResult = result;
 		}
 
 		private void dispatcherTimer_Tick(object sender, EventArgs e)

@@ -76,8 +76,8 @@ namespace ModInstallerData2
 
             if (descr.Contains("[hdrimgpath]"))
             {
-                string sw = LoadImageFromResourcesToFile();
-                descr = descr.Replace("[hdrimgpath]", sw);
+                string headerPicture = LoadImageFromResourcesToFile();
+                descr = descr.Replace("[hdrimgpath]", headerPicture);
             }
 
             descr = descr.Replace("\n", "");
@@ -272,8 +272,8 @@ namespace ModInstallerData2
             Console.WriteLine("Compress the prepacked file? It can reduce package size.");
             Console.WriteLine("Press Y to compress, N for not");
             Console.ResetColor();
-            ConsoleKeyInfo ky = Console.ReadKey();
-            bool compress = (ky.Key == ConsoleKey.Y);
+            ConsoleKeyInfo key = Console.ReadKey();
+            bool compress = (key.Key == ConsoleKey.Y);
 
             string prePackFilename = inputDir.Replace("_prepacked", "") + ".prepacked";
 
@@ -544,7 +544,7 @@ namespace ModInstallerData2
             {
                 Logging.Write("Restoring patch files...");
                 string destFile = sharedFunctions.FatPath;
-                string destDatFile2 = destFile.Replace(".fat", ".dat");
+                string destDatFile = destFile.Replace(".fat", ".dat");
                 string tempFileRestoreBak = destFile + sharedFunctions.RtroBak;
                 string tempFileRestoreSkippackBak = destFile + ".skippack" + sharedFunctions.RtroBak;
 
@@ -561,7 +561,7 @@ namespace ModInstallerData2
                         Logging.Write("FAT files were changed, restoring original files...");
                         if (File.Exists(tempFileRestoreBak))
                         {
-                            sharedFunctions.RestoreOnlyRtroBakBackup(false, tempFileRestoreBak, destDatFile2, destFile);
+                            sharedFunctions.RestoreOnlyRtroBakBackup(false, tempFileRestoreBak, destDatFile, destFile);
                             Logging.Write("Patch file was restored.");
                         }
                         if (File.Exists(tempFileRestoreBakHD))

@@ -97,7 +97,7 @@ namespace ModInstallerData2
 
             window.IsEnabled = false;
             headerPictureViewerBg.Visibility = Visibility.Visible;
-            Window IDD = showDialogLoading.Invoke(Languages.GetString(90327),Languages.GetString(29703),"","","");
+            Window loadingWindow = showDialogLoading.Invoke(Languages.GetString(90327),Languages.GetString(29703),"","","");
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += (object sender, DoWorkEventArgs e) =>
@@ -137,7 +137,7 @@ namespace ModInstallerData2
             };
             bw.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
             {
-                IDD.Close();
+                loadingWindow.Close();
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
                 enablePackHash = possibleError == 0;
@@ -180,7 +180,7 @@ namespace ModInstallerData2
 
             window.IsEnabled = false;
             headerPictureViewerBg.Visibility = Visibility.Visible;
-            Window IDD = showDialogLoading.Invoke(Languages.GetString(66573), Languages.GetString(15514), Languages.GetString(78002), Languages.GetString(85402), Languages.GetString(98035));
+            Window loadingWindow = showDialogLoading.Invoke(Languages.GetString(66573), Languages.GetString(15514), Languages.GetString(78002), Languages.GetString(85402), Languages.GetString(98035));
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += (object o, DoWorkEventArgs ea) =>
@@ -189,7 +189,7 @@ namespace ModInstallerData2
             };
             bw.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs ea) =>
             {
-                IDD.Close();
+                loadingWindow.Close();
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
                 TaskbarStatus(0);
@@ -415,9 +415,9 @@ namespace ModInstallerData2
                 // Get basic folder
                 string BinFolder = sharedFunctions.FatPath.Replace("\\" + sharedFunctions.FCDataPath + sharedFunctions.FCMainModifyFile + ".fat", "\\bin");
                 // Get executable file
-                string FC4Exe = BinFolder + "\\" + sharedFunctions.FCExe;
+                string gameExe = BinFolder + "\\" + sharedFunctions.FCExe;
 
-                if (!File.Exists(FC4Exe))
+                if (!File.Exists(gameExe))
                 {
                     showDialog.Invoke(Languages.GetString(85751), Languages.GetString(17749, new LangRepl
                             {
@@ -428,7 +428,7 @@ namespace ModInstallerData2
                 }
 
                 Process gameProcess = new Process();
-                gameProcess.StartInfo.FileName = FC4Exe;
+                gameProcess.StartInfo.FileName = gameExe;
                 gameProcess.StartInfo.WorkingDirectory = BinFolder;
                 if (sharedFunctions.CurrentGame == GameType.FC3)
                 {

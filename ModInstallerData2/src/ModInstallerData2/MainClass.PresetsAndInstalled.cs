@@ -29,7 +29,7 @@ namespace ModInstallerData2
 				firstRunControls.Visibility = Visibility.Visible;
 				packageDescription.Visibility = Visibility.Collapsed;
 				//1. Languages
-				Dictionary<string, string> Langs = Languages.GetAllLanguages();
+				Dictionary<string, string> languages = Languages.GetAllLanguages();
 				List<ListButton> langs = new List<ListButton>();
 
 				langs.Add(new ListButton
@@ -41,7 +41,7 @@ namespace ModInstallerData2
 					ButtonStyle = Application.Current.FindResource("ListButton") as Style
 				});
 				int i = 1;
-				foreach (KeyValuePair<string, string> lang in Langs)
+				foreach (KeyValuePair<string, string> lang in languages)
 				{
 					langs.Add(new ListButton
 					{
@@ -56,8 +56,8 @@ namespace ModInstallerData2
 				fric_langs.ItemsSource = langs;
 				if (settingsFiles.Length > 0)
 				{
-					List<ListButton> fc_stt = new List<ListButton>();
-					fc_stt.Add(new ListButton
+					List<ListButton> settingsButtons = new List<ListButton>();
+					settingsButtons.Add(new ListButton
 					{
 						ButtonContent = "Default",
 						ButtonID = "0",
@@ -68,18 +68,18 @@ namespace ModInstallerData2
 					i = 1;
 					foreach (FileInfo f in settingsFiles)
 					{
-						string psp = f.Name.Replace(sharedFunctions.FCSettingsFile + "_", "").Replace(settingsFileExt, "");
-						fc_stt.Add(new ListButton
+						string profileName = f.Name.Replace(sharedFunctions.FCSettingsFile + "_", "").Replace(settingsFileExt, "");
+						settingsButtons.Add(new ListButton
 						{
 							ButtonContent = f.Name,
 							ButtonID = i.ToString(),
-							ButtonOtherData = "_" + psp,
+							ButtonOtherData = "_" + profileName,
 							ButtonState = LBState.Nothing,
 							ButtonStyle = Application.Current.FindResource("ListButton") as Style
 						});
 						i++;
 					}
-					fric_settings.ItemsSource = fc_stt;
+					fric_settings.ItemsSource = settingsButtons;
 				}
 				else
 				{
@@ -135,27 +135,27 @@ namespace ModInstallerData2
 				if (saveFileDialogRes == true)
 				{
 					XDocument xml = new XDocument(new XDeclaration("1.0", "utf-8", "yes"));
-					XElement ex = new XElement("ModInstallerPreset");
-					ex.Add(new XElement("GameType", ((int)sharedFunctions.CurrentGame)));
-					XElement exp = new XElement("Packages");
+					XElement presetElement = new XElement("ModInstallerPreset");
+					presetElement.Add(new XElement("GameType", ((int)sharedFunctions.CurrentGame)));
+					XElement packagesElement = new XElement("Packages");
 					foreach (Package p in sharedFunctions.Packages)
 					{
 						if (p.Name == "--noname--" || !p.Include) { continue; }
-						XElement exps = new XElement("Package");
-						exps.Add(new XAttribute("FileName", p.Filename));
+						XElement packageElement = new XElement("Package");
+						packageElement.Add(new XAttribute("FileName", p.Filename));
 						if (p.OptionExist)
 						{
-							XElement op = new XElement("Options");
+							XElement optionsElement = new XElement("Options");
 							foreach (PackageOption o in p.Options)
 							{
-								op.Add(new XElement("Option", o.OptionSelected.ToString(), new XAttribute("ID", o.OptionID)));
+								optionsElement.Add(new XElement("Option", o.OptionSelected.ToString(), new XAttribute("ID", o.OptionID)));
 							}
-							exps.Add(op);
+							packageElement.Add(optionsElement);
 						}
-						exp.Add(exps);
+						packagesElement.Add(packageElement);
 					}
-					ex.Add(exp);
-					xml.Add(ex);
+					presetElement.Add(packagesElement);
+					xml.Add(presetElement);
 					xml.Save(saveFileDialog.FileName);
 					_ = showDialog(Languages.GetString(90175), Languages.GetString(44820, new LangRepl { { "file", saveFileDialog.FileName } }), Languages.GetString(52086), false);
 				}
@@ -178,10 +178,10 @@ namespace ModInstallerData2
 							p.Include = false;
 							p.State = 0;
 						}
-						foreach (XElement ep in xml.Element("Packages").Elements("Package"))
+						foreach (XElement packageElement in xml.Element("Packages").Elements("Package"))
 						{
-							string filename = ep.Attribute("FileName").Value;
-							string selected = ep.Attribute("Selected")?.Value;
+							string filename = packageElement.Attribute("FileName").Value;
+							string selected = packageElement.Attribute("Selected")?.Value;
 							if (selected != null && selected == "false") { continue; }
 							Package pkg = sharedFunctions.Packages.Where(p => p.Name != "--noname--" && p.Filename.ToLower() == filename.ToLower()).SingleOrDefault();
 							if (pkg == null) { notFoundPackages = notFoundPackages + (notFoundPackages != "" ? ", " : "") + filename; }
@@ -189,7 +189,7 @@ namespace ModInstallerData2
 							{
 								pkg.Include = true;
 								pkg.State = 1;
-								foreach (XElement option in ep.Elements("Options")?.Elements("Option"))
+								foreach (XElement option in packageElement.Elements("Options")?.Elements("Option"))
 								{
 									string OptionID = option.Attribute("ID").Value;
 									foreach (PackageOption o in pkg.Options)
@@ -238,79 +238,79 @@ namespace ModInstallerData2
 			packageOptionUIs = new PackageOptionUI();
 			for (int i = 0; i < 100; i++)
 			{
-				Button ef = new Button
+				Button previousButton = new Button
 				{
 					Style = Application.Current.FindResource("SelectButtonArrow") as Style,
 					Cursor = Cursors.Hand,
 					Tag = i.ToString()
 				};
-				ef.Click += (s, e) =>
+				previousButton.Click += (s, e) =>
 				{
 					OptionChangeSelected(2, Int32.Parse((s as Button).Tag as string));
 				};
 
-				Button es = new Button
+				Button nextButton = new Button
 				{
 					Style = Application.Current.FindResource("SelectButtonArrow2") as Style,
 					Cursor = Cursors.Hand,
 					Tag = i.ToString()
 				};
-				es.Click += (s, e) =>
+				nextButton.Click += (s, e) =>
 				{
 					OptionChangeSelected(1, Int32.Parse((s as Button).Tag as string));
 				};
 
-				Rectangle er = new Rectangle
+				Rectangle valueRect = new Rectangle
 				{
 					Style = Application.Current.FindResource("SelectButtonRect") as Style,
 				};
 
-				StackPanel ep = new StackPanel
+				StackPanel valuesPanel = new StackPanel
 				{
 					Style = Application.Current.FindResource("SelectButtonStack") as Style,
 					Name = "packageOptionPanel" + i.ToString()
 				};
-				ep.Children.Add(er);
+				valuesPanel.Children.Add(valueRect);
 
-				Grid eg = new Grid
+				Grid innerControls = new Grid
 				{
 					Style = Application.Current.FindResource("SelectButtonControlsInner") as Style,
 				};
-				eg.Children.Add(ef);
-				eg.Children.Add(ep);
-				eg.Children.Add(es);
+				innerControls.Children.Add(previousButton);
+				innerControls.Children.Add(valuesPanel);
+				innerControls.Children.Add(nextButton);
 
-				Grid ec = new Grid
+				Grid controls = new Grid
 				{
 					Style = Application.Current.FindResource("SelectButtonControls") as Style,
 				};
-				ec.Children.Add(eg);
+				controls.Children.Add(innerControls);
 
-				TextBlock ea = new TextBlock
+				TextBlock nameText = new TextBlock
 				{
 					Style = Application.Current.FindResource("SelectButtonName") as Style,
 					Name = "packageOptionName" + i.ToString()
 				};
-				TextBlock eab = new TextBlock
+				TextBlock selectedText = new TextBlock
 				{
 					Style = Application.Current.FindResource("SelectButtonText") as Style,
 					Name = "packageOptionSelected" + i.ToString()
 				};
-				Grid eb = new Grid();
-				eb.Children.Add(ea);
-				eb.Children.Add(eab);
-				eb.Children.Add(ec);
+				Grid optionGrid = new Grid();
+				optionGrid.Children.Add(nameText);
+				optionGrid.Children.Add(selectedText);
+				optionGrid.Children.Add(controls);
 				int padding = 5;
 				if (sharedFunctions.CurrentGame == GameType.ME1) { padding = 0; }
-				ContentControl ecp = new ContentControl
+				ContentControl optionControl = new ContentControl
 				{
 					Style = Application.Current.FindResource("SelectButtonOuter") as Style,
 					Margin = new Thickness(0, padding, 0, 0),
 					Name = "packageOption" + i.ToString(),
-					Content = eb
+					Content = optionGrid
 				};
-				_ = internalOptionsList.Children.Add(ecp);
-				packageOptionUIs.Add(ecp, ep, ea, eab);
+				_ = internalOptionsList.Children.Add(optionControl);
+				packageOptionUIs.Add(optionControl, valuesPanel, nameText, selectedText);
 			}
 		}
 
@@ -353,10 +353,10 @@ namespace ModInstallerData2
 		//Installed Packages function
 		public void InstalledPackagesOps(int action, Grid mainControlsMain = null, Grid mainControlsInstalledPkgs = null)
 		{
-			string fatPath = sharedFunctions.FatPath.Replace(sharedFunctions.FCMainModifyFile + ".fat", "ModInstallerInstalled.bin");
+			string recordPath = sharedFunctions.FatPath.Replace(sharedFunctions.FCMainModifyFile + ".fat", "ModInstallerInstalled.bin");
 			if (action == 2 || action == 4)
 			{
-				if (!File.Exists(fatPath))
+				if (!File.Exists(recordPath))
 				{
 					_ = showDialog(Languages.GetString(58603), Languages.GetString(23402), Languages.GetString(52086), false);
 					return;
@@ -364,28 +364,28 @@ namespace ModInstallerData2
 			}
 			if (action == 0)
 			{
-				FileStream IPFS = new FileStream(fatPath, FileMode.CreateNew);
+				FileStream recordStream = new FileStream(recordPath, FileMode.CreateNew);
 				IEnumerable<Package> SelectedPackages = sharedFunctions.Packages
 					.Where(p => p.Name != "--noname--" && p.Include);
-				_ = IPFS.WriteValueS32(SelectedPackages.Count());
+				_ = recordStream.WriteValueS32(SelectedPackages.Count());
 				foreach (Package sp in SelectedPackages)
 				{
-					_ = IPFS.WriteStringZ(sp.Filename, Encoding.Default);
-					_ = IPFS.WriteStringZ(sp.Name, Encoding.Default);
-					_ = IPFS.WriteValueBoolean(sp.OptionExist);
+					_ = recordStream.WriteStringZ(sp.Filename, Encoding.Default);
+					_ = recordStream.WriteStringZ(sp.Name, Encoding.Default);
+					_ = recordStream.WriteValueBoolean(sp.OptionExist);
 					if (sp.OptionExist)
 					{
-						_ = IPFS.WriteValueS32(sp.Options.Count);
+						_ = recordStream.WriteValueS32(sp.Options.Count);
 						foreach (PackageOption po in sp.Options)
 						{
-							_ = IPFS.WriteStringZ(po.OptionID, Encoding.Default);
-							_ = IPFS.WriteValueS32(po.OptionSelected);
-							_ = IPFS.WriteStringZ(po.OptionName, Encoding.Default);
-							_ = IPFS.WriteStringZ(po.OptionNames[po.OptionSelected], Encoding.Default);
+							_ = recordStream.WriteStringZ(po.OptionID, Encoding.Default);
+							_ = recordStream.WriteValueS32(po.OptionSelected);
+							_ = recordStream.WriteStringZ(po.OptionName, Encoding.Default);
+							_ = recordStream.WriteStringZ(po.OptionNames[po.OptionSelected], Encoding.Default);
 						}
 					}
 				}
-				IPFS.Close();
+				recordStream.Close();
 			}
 			if (action == 1)
 			{
@@ -402,25 +402,25 @@ namespace ModInstallerData2
 
 					string li = "";
 					string li_na = "";
-					using FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
-					int count = IPFS.ReadValueS32();
+					using FileStream recordStream = new FileStream(recordPath, FileMode.Open, FileAccess.Read);
+					int count = recordStream.ReadValueS32();
 					for (int i = 0; i < count; i++)
 					{
-						string filename = IPFS.ReadStringZ(Encoding.Default);
-						string name = IPFS.ReadStringZ(Encoding.Default);
+						string filename = recordStream.ReadStringZ(Encoding.Default);
+						string name = recordStream.ReadStringZ(Encoding.Default);
 						bool packageInstalled = sharedFunctions.Packages.Where(p => p.Name != "--noname--" && p.Filename.ToLower() == filename.ToLower()).Any();
 						string l = "<li>" + name;
-						if (IPFS.ReadValueBoolean())
+						if (recordStream.ReadValueBoolean())
 						{
 							l = l + "<ul>";
-							int optionCount = IPFS.ReadValueS32();
+							int optionCount = recordStream.ReadValueS32();
 							for (int j = 0; j < optionCount; j++)
 							{
-								_ = IPFS.ReadStringZ(Encoding.Default);
-								_ = IPFS.ReadValueS32();
-								string optionName = IPFS.ReadStringZ(Encoding.Default);
-								string optioner = IPFS.ReadStringZ(Encoding.Default);
-								l = l + "<li>" + optionName + ": " + optioner + "</li>";
+								_ = recordStream.ReadStringZ(Encoding.Default);
+								_ = recordStream.ReadValueS32();
+								string optionName = recordStream.ReadStringZ(Encoding.Default);
+								string optionValue = recordStream.ReadStringZ(Encoding.Default);
+								l = l + "<li>" + optionName + ": " + optionValue + "</li>";
 							}
 							l = l + "</ul>";
 						}
@@ -434,7 +434,7 @@ namespace ModInstallerData2
 							li_na = li_na + l;
 						}
 					}
-					IPFS.Close();
+					recordStream.Close();
 					if (li_na == "") { li_na = "<li>" + Languages.GetString(59701) + "</li>"; }
 					string md = "";
 					//Main Title
@@ -475,27 +475,27 @@ namespace ModInstallerData2
 						p.Include = false;
 						p.State = 0;
 					}
-					using FileStream IPFS = new FileStream(fatPath, FileMode.Open, FileAccess.Read);
-					int count = IPFS.ReadValueS32();
+					using FileStream recordStream = new FileStream(recordPath, FileMode.Open, FileAccess.Read);
+					int count = recordStream.ReadValueS32();
 					for (int i = 0; i < count; i++)
 					{
-						string filename = IPFS.ReadStringZ(Encoding.Default);
-						_ = IPFS.ReadStringZ(Encoding.Default);
+						string filename = recordStream.ReadStringZ(Encoding.Default);
+						_ = recordStream.ReadStringZ(Encoding.Default);
 						Package package = sharedFunctions.Packages.Where(p => p.Name != "--noname--" && p.Filename.ToLower() == filename.ToLower()).SingleOrDefault();
 						if (package != null)
 						{
 							package.Include = true;
 							package.State = 1;
 						}
-						if (IPFS.ReadValueBoolean())
+						if (recordStream.ReadValueBoolean())
 						{
-							int optionCount = IPFS.ReadValueS32();
+							int optionCount = recordStream.ReadValueS32();
 							for (int j = 0; j < optionCount; j++)
 							{
-								string optionID = IPFS.ReadStringZ(Encoding.Default);
-								int optionSelected = IPFS.ReadValueS32();
-								_ = IPFS.ReadStringZ(Encoding.Default);
-								_ = IPFS.ReadStringZ(Encoding.Default);
+								string optionID = recordStream.ReadStringZ(Encoding.Default);
+								int optionSelected = recordStream.ReadValueS32();
+								_ = recordStream.ReadStringZ(Encoding.Default);
+								_ = recordStream.ReadStringZ(Encoding.Default);
 								if (package != null)
 								{
 									foreach (PackageOption po in package.Options)
@@ -509,7 +509,7 @@ namespace ModInstallerData2
 							}
 						}
 					}
-					IPFS.Close();
+					recordStream.Close();
 					sharedFunctions.VerifySelectedPackages();
 					UpdateList();
 					ShowConflictingPackages(true);

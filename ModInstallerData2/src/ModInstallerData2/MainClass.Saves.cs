@@ -58,8 +58,8 @@ namespace ModInstallerData2
 									string name = item.Attribute("name").Value;
 									string fname1 = item.Attribute("file1").Value;
 									string fname2 = item.Attribute("file2").Value;
-									long eid1 = archive.Entries.Where(e => e.Name == fname1).SingleOrDefault().Length;
-									long eid2 = archive.Entries.Where(e => e.Name == fname2).SingleOrDefault().Length;
+									long size1 = archive.Entries.Where(e => e.Name == fname1).SingleOrDefault().Length;
+									long size2 = archive.Entries.Where(e => e.Name == fname2).SingleOrDefault().Length;
 
 									save.Name = name;
 									save.Index = cIndex;
@@ -67,8 +67,8 @@ namespace ModInstallerData2
 									save.Files.Add(sharedFunctions.savesFiles[1]);
 									save.Times.Add(item.Attribute("changeTime1").Value);
 									save.Times.Add(item.Attribute("changeTime2").Value);
-									save.Sizes.Add(Helpers.ShowSizekB(eid1));
-									save.Sizes.Add(Helpers.ShowSizekB(eid2));
+									save.Sizes.Add(Helpers.ShowSizekB(size1));
+									save.Sizes.Add(Helpers.ShowSizekB(size2));
 									save.IDs.Add(fname1);
 									save.IDs.Add(fname2);
 									usesOld = true;
@@ -81,10 +81,10 @@ namespace ModInstallerData2
 									foreach (var xitem in item.Elements("Item"))
 									{
 										var itemId = xitem.Attribute("ID").Value;
-										long eid = archive.Entries.Where(e => e.Name == itemId).SingleOrDefault().Length;
+										long size = archive.Entries.Where(e => e.Name == itemId).SingleOrDefault().Length;
 										save.Files.Add(xitem.Attribute("Name").Value);
 										save.Times.Add(xitem.Attribute("Time").Value);
-										save.Sizes.Add(Helpers.ShowSizekB(eid));
+										save.Sizes.Add(Helpers.ShowSizekB(size));
 										save.IDs.Add(itemId);
 									}
                                 }
@@ -100,20 +100,20 @@ namespace ModInstallerData2
 							xRoot.Elements().Remove();
 							foreach (var item in saves)
 							{
-								XElement newE = new XElement("Save");
-								newE.Add(new XAttribute("Name", item.Value.Name));
-								newE.Add(new XAttribute("Index", item.Value.Index));
+								XElement saveElement = new XElement("Save");
+								saveElement.Add(new XAttribute("Name", item.Value.Name));
+								saveElement.Add(new XAttribute("Index", item.Value.Index));
 
 								for(int i = 0; i < item.Value.Files.Count; ++i)
 								{
-									XElement newE2 = new XElement("Item");
-									newE2.Add(new XAttribute("Name", item.Value.Files[i]));
-									newE2.Add(new XAttribute("Time", item.Value.Times[i]));
-									newE2.Add(new XAttribute("ID", item.Value.IDs[i]));
-									newE.Add(newE2);
+									XElement itemElement = new XElement("Item");
+									itemElement.Add(new XAttribute("Name", item.Value.Files[i]));
+									itemElement.Add(new XAttribute("Time", item.Value.Times[i]));
+									itemElement.Add(new XAttribute("ID", item.Value.IDs[i]));
+									saveElement.Add(itemElement);
 								}
 
-								xRoot.Add(newE);
+								xRoot.Add(saveElement);
 							}
 
 							entry.Delete();
@@ -317,9 +317,9 @@ namespace ModInstallerData2
 					var targetNode = xDoc.Element("ModInstallerSaves").Elements("Save").Where(s => s.Attribute("Index").Value == saves[selected].Index.ToString()).Single();
 					targetNode.Remove();
 
-					foreach(var fp in saves[selected].IDs)
+					foreach(var id in saves[selected].IDs)
                     {
-						var saveEntry = archive.GetEntry(fp);
+						var saveEntry = archive.GetEntry(id);
 						saveEntry.Delete();
                     }
 
@@ -403,10 +403,10 @@ namespace ModInstallerData2
 			XElement setXElem = setXDoc.Element("Settings");
 			setXElem.Element("ProfileLocation").Value = profilePath;
 			setXElem.Element("LastSelectedSaveSlot").Value = savesLastSlot;
-			var truePlatformType = setXElem.Element("PlatformType");
-			if (truePlatformType != null)
+			var platformTypeElement = setXElem.Element("PlatformType");
+			if (platformTypeElement != null)
             {
-				truePlatformType.Value = platformType;
+				platformTypeElement.Value = platformType;
 			}
 			setXDoc.Save(SharedFunctions.BaseDir + sharedFunctions.FCSettingsFile + settingsFileExt);
 		}

@@ -245,7 +245,7 @@ namespace ModInstallerData2
             // archives are read.
             headerPictureViewerBg.Visibility = Visibility.Visible;
 
-            Window idd = showDialogLoading(Languages.GetString(47012), Languages.GetString(55411), "", "", "");
+            Window loadingWindow = showDialogLoading(Languages.GetString(47012), Languages.GetString(55411), "", "", "");
             BackgroundWorker sightWorker = new BackgroundWorker();
             // This runs off the UI thread. sightEntries is handed to the list only in
             // RunWorkerCompleted, after the loop ends.
@@ -255,7 +255,7 @@ namespace ModInstallerData2
                 {
                     // This relative path is the key matched against RequiredFile in the user
                     // package. It is also written back as Source and Target.
-                    string arkF = "entityarchetypeslibrary\\" + s[0] + ".ark.fcb";
+                    string archetypeFile = "entityarchetypeslibrary\\" + s[0] + ".ark.fcb";
                     string fromDatFile = "";
                     string thisPath = "";
                     try
@@ -287,22 +287,22 @@ namespace ModInstallerData2
 
                     // The binary archetype is converted to XML in memory, then rewound so
                     // XDocument reads from the start.
-                    MemoryStream objectStream = new MemoryStream(sharedFunctions.GetFileFromDat(thisPath, arkF));
+                    MemoryStream objectStream = new MemoryStream(sharedFunctions.GetFileFromDat(thisPath, archetypeFile));
                     BinaryObjectFile bof = new BinaryObjectFile();
                     bof.Deserialize(objectStream);
-                    MemoryStream arrMemoryStream = new MemoryStream();
-                    Exporting.Export(arrMemoryStream, bof);
-                    arrMemoryStream.Seek(0, SeekOrigin.Begin);
+                    MemoryStream xmlStream = new MemoryStream();
+                    Exporting.Export(xmlStream, bof);
+                    xmlStream.Seek(0, SeekOrigin.Begin);
 
                     bool hasReplace = false;
-                    XElement convertedXML = XDocument.Load(arrMemoryStream).Root;
+                    XElement convertedXML = XDocument.Load(xmlStream).Root;
                     if (convertedXMLUser != null)
                     {
                         // A matching Replace element from the user's package stands in for the
                         // whole archive XML. Its values are plain decimal text written by
                         // SightEditorSave, so the branch below parses them directly instead of
                         // reversing hex bytes.
-                        XElement replaceElement = convertedXMLUser.Descendants("Replace").Where(e => e.Attribute("RequiredFile").Value == arkF).FirstOrDefault();
+                        XElement replaceElement = convertedXMLUser.Descendants("Replace").Where(e => e.Attribute("RequiredFile").Value == archetypeFile).FirstOrDefault();
                         if (replaceElement != null)
                         {
                             convertedXML = replaceElement;
@@ -331,7 +331,7 @@ namespace ModInstallerData2
                         sightEntries.Add(new SightEntry()
                         {
                             ID = 0,
-                            ArchetypeFile = arkF,
+                            ArchetypeFile = archetypeFile,
                             FromDatFile = fromDatFile,
                             Name = s[2] + Helpers.PadString(80),
                             Edited = Application.Current.FindResource("ui_mainGradient") as System.Windows.Media.LinearGradientBrush,
@@ -359,7 +359,7 @@ namespace ModInstallerData2
                         sightEntries.Add(new SightEntry()
                         {
                             ID = 0,
-                            ArchetypeFile = arkF,
+                            ArchetypeFile = archetypeFile,
                             FromDatFile = fromDatFile,
                             Name = s[2] + Helpers.PadString(80),
 
@@ -387,7 +387,7 @@ namespace ModInstallerData2
             {
                 // The loading dialog and overlay are cleared before the list is filled, on the UI
                 // thread.
-                idd.Close();
+                loadingWindow.Close();
                 headerPictureViewerBg.Visibility = Visibility.Hidden;
                 window.IsEnabled = true;
 

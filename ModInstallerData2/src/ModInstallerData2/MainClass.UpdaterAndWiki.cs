@@ -125,7 +125,7 @@ namespace ModInstallerData2 {
             backgroundImageID++;
         }
 
-        private void RMSMFix() {
+        private void MigrateOldFileNames() {
             if (sharedFunctions.CurrentGame == GameType.FC5) {
                 if (File.Exists(SharedFunctions.BaseDir + "Settings.xml")
                     && !File.Exists(SharedFunctions.BaseDir + "SettingsFC5.xml")) {
@@ -193,7 +193,7 @@ namespace ModInstallerData2 {
         public void Updater(bool onlyInform, Button updBtn) {
             Logging.Write("Checking for new updates...");
 
-            Window idd = null;
+            Window loadingWindow = null;
 
             if (!onlyInform) {
                 Logging.Write("User clicked to the button.");
@@ -210,7 +210,7 @@ namespace ModInstallerData2 {
                 progressValue = 1;
                 window.IsEnabled = false;
                 headerPictureViewerBg.Visibility = Visibility.Visible;
-                idd = showDialogLoading(Languages.GetString(87025), Languages.GetString(47039), Languages.GetString(28301), Languages.GetString(87025), "");
+                loadingWindow = showDialogLoading(Languages.GetString(87025), Languages.GetString(47039), Languages.GetString(28301), Languages.GetString(87025), "");
             }
 
             string error = "";
@@ -370,7 +370,7 @@ namespace ModInstallerData2 {
             };
             worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs ea) {
                 if (!onlyInform) {
-                    idd.Close();
+                    loadingWindow.Close();
                     headerPictureViewerBg.Visibility = Visibility.Hidden;
                     window.IsEnabled = true;
                     progressValue = 0;
@@ -423,8 +423,8 @@ namespace ModInstallerData2 {
         private void UpdaterDownload(string localFileName, string remoteFileUrl, string fileHash) {
             Logging.Write("Downloading " + localFileName + "...");
 
-            string dName = Languages.GetString(47039) + Environment.NewLine + System.IO.Path.GetFileName(localFileName);
-            updaterFile = dName;
+            string displayName = Languages.GetString(47039) + Environment.NewLine + System.IO.Path.GetFileName(localFileName);
+            updaterFile = displayName;
 
             if (File.Exists(localFileName))
                 File.Delete(localFileName);
@@ -435,7 +435,7 @@ namespace ModInstallerData2 {
                 if (tries > 1)
                     Logging.Write("Trying to download " + localFileName + " again...");
 
-                FileDownloader.DownloadFile(remoteFileUrl, localFileName, dName).Wait();
+                FileDownloader.DownloadFile(remoteFileUrl, localFileName, displayName).Wait();
                 hashSuccessfull = sharedFunctions.CalculateMD5File(localFileName, true) == fileHash;
                 tries++;
             } while (!hashSuccessfull && (tries < 3 && !SharedFunctions.cancelPacking));
@@ -483,11 +483,11 @@ namespace ModInstallerData2 {
 
             List<ListButton> lbItems = new List<ListButton>();
 
-            var wikiCount = Config.GetConfig("Wiki").Elements("WikiPage");
-            if (wikiCount != null) {
+            var wikiElements = Config.GetConfig("Wiki").Elements("WikiPage");
+            if (wikiElements != null) {
                 wikiPages = new Dictionary<int, string>();
-                if (wikiCount.Count() > 0)
-                    foreach (var configElement in wikiCount) {
+                if (wikiElements.Count() > 0)
+                    foreach (var configElement in wikiElements) {
                         string id = configElement.Attribute("id").Value;
                         string description = configElement.Value;
                         if (description == null || description == "")
@@ -496,7 +496,7 @@ namespace ModInstallerData2 {
                         // first line becomes the [mainheader] of the page
                         string[] rows = description.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
-                        string bName = rows[0];
+                        string pageName = rows[0];
 
                         rows[0] = "";
                         for (int i = 0; i < rows.Length; i++) {
@@ -505,12 +505,12 @@ namespace ModInstallerData2 {
                         }
                         description = String.Join("\n", rows);
 
-                        string pBld = "[mainheader]" + bName + "[/mainheader]";
+                        string pageHeader = "[mainheader]" + pageName + "[/mainheader]";
 
-                        wikiPages.Add(int.Parse(id), pBld + description);
+                        wikiPages.Add(int.Parse(id), pageHeader + description);
 
                         lbItems.Add(new ListButton() {
-                            ButtonContent = bName,
+                            ButtonContent = pageName,
                             ButtonID = id,
                             ButtonState = LBState.Nothing,
                             ButtonStyle = Application.Current.FindResource("ListButton") as System.Windows.Style
@@ -556,20 +556,20 @@ namespace ModInstallerData2 {
             }
         }
 
-        public void SavesParseDescription(long btn) {
+        public void SavesParseDescription(long saveIndex) {
             string format = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
 
             string description = "";
 
-            description += "[mainheader]" + saves[btn].Name + "[/mainheader]" + Environment.NewLine;
+            description += "[mainheader]" + saves[saveIndex].Name + "[/mainheader]" + Environment.NewLine;
             description += "[size=1][b][color=::main:color::]" + Languages.GetString(10221) + "[/color][/b][/size]" + Environment.NewLine;
             description += Languages.GetString(44856) + Environment.NewLine + Environment.NewLine;
 
             description += "[table]";
             description += $"[tr][td][color=::main:color::]{Languages.GetString(10223)}[/color][/td][td][color=::main:color::]{Languages.GetString(10455)}[/color][/td][td][color=::main:color::]{Languages.GetString(15630)}[/color][/td][/tr]";
-            for (int i = 0; i < saves[btn].Files.Count; i++) {
-                DateTime d = new DateTime(long.Parse(saves[btn].Times[i]));
-                description += $"[tr][td]{saves[btn].Files[i]}[/td][td]{d.ToString(format)}[/td][td]{saves[btn].Sizes[i]} kB[/td][/tr]";
+            for (int i = 0; i < saves[saveIndex].Files.Count; i++) {
+                DateTime d = new DateTime(long.Parse(saves[saveIndex].Times[i]));
+                description += $"[tr][td]{saves[saveIndex].Files[i]}[/td][td]{d.ToString(format)}[/td][td]{saves[saveIndex].Sizes[i]} kB[/td][/tr]";
             }
             description += "[/table]";
 

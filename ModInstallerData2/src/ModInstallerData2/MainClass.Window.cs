@@ -377,7 +377,7 @@ namespace ModInstallerData2
             watchModifiedFiles = true;
         }
 
-        public void OptionChangeSelected(int fwd, int optionInternalID)
+        public void OptionChangeSelected(int direction, int optionInternalID)
         {
             Package pkg = null;
 
@@ -390,7 +390,7 @@ namespace ModInstallerData2
                 var selected = packageOptionUIs.PackageOptionSelecteds[optionInternalID];
                 var names = option.OptionNames.ToArray();
 
-                if (fwd == 0)
+                if (direction == 0)
                 {
                     panel.Children.Clear();
                     foreach (var _ in option.OptionNames)
@@ -398,7 +398,7 @@ namespace ModInstallerData2
                         panel.Children.Add(new Rectangle());
                     }
                 }
-                else if (fwd == 1)
+                else if (direction == 1)
                 {
                     option.OptionSelected++;
                     if (option.OptionSelected >= names.Length)
@@ -407,7 +407,7 @@ namespace ModInstallerData2
                     }
                     SaveSettings();
                 }
-                else if (fwd == 2)
+                else if (direction == 2)
                 {
                     option.OptionSelected--;
                     if (option.OptionSelected < 0)
@@ -447,7 +447,7 @@ namespace ModInstallerData2
                     }
                 }
 
-                if (fwd > 0)
+                if (direction > 0)
                 {
                     if (pkg.OptionForFileExist || pkg.DependencyHasOption || pkg.FilesOptionsVars)
                     {
@@ -470,7 +470,7 @@ namespace ModInstallerData2
             }
             catch (Exception ex)
             {
-                Logging.Write("Error in option selection for " + pkg?.Filename + ", Pkgs: " + sharedFunctions.Packages.Count + ", Fwd:" + fwd + SharedFunctions.devNote + ex.ToString());
+                Logging.Write("Error in option selection for " + pkg?.Filename + ", Pkgs: " + sharedFunctions.Packages.Count + ", Fwd:" + direction + SharedFunctions.devNote + ex.ToString());
             }
         }
 

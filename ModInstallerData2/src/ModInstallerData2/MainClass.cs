@@ -248,7 +248,7 @@ public partial class MainClass
 
         sharedFunctions = new SharedFunctions(version, currentGame);
 
-        RMSMFix();
+        MigrateOldFileNames();
 
         sharedFunctions.Packages = [];
         categories = [];
@@ -370,7 +370,7 @@ public partial class MainClass
         window!.IsEnabled = false;
         headerPictureViewerBg.Visibility = Visibility.Visible;
 
-        Window idd = showDialogLoading(
+        Window loadingWindow = showDialogLoading(
             Languages.GetString(75890), Languages.GetString(50970),
             "", "", "");
 
@@ -632,7 +632,7 @@ public partial class MainClass
 
             if (OnlySaves)
             {
-                idd.Close();
+                loadingWindow.Close();
                 ViewSave();
                 return;
             }
@@ -659,8 +659,8 @@ public partial class MainClass
 
             TaskbarStatus(2);
 
-            idd.Close();
-            idd = showDialogLoading(
+            loadingWindow.Close();
+            loadingWindow = showDialogLoading(
                 Languages.GetString(75890), Languages.GetString(40223),
                 $"{Languages.GetString(49911)}\n{Languages.GetString(49912)}\n{Languages.GetString(49913)}", "", "");
 
@@ -821,10 +821,10 @@ public partial class MainClass
                             }
                         }
 
-                        int t = (files.Count / 8) + 1;
+                        int pages = (files.Count / 8) + 1;
                         int j = 0;
 
-                        while (j < t)
+                        while (j < pages)
                         {
                             string filesToFinal = "";
                             int i = 0;
@@ -879,16 +879,16 @@ public partial class MainClass
                 switch (args.ProgressPercentage)
                 {
                     case 1:
-                        idd.Close();
-                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(90104));
+                        loadingWindow.Close();
+                        loadingWindow = showDialogLoading(Languages.GetString(75890), Languages.GetString(90104));
                         break;
                     case 2:
-                        idd.Close();
-                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(75891));
+                        loadingWindow.Close();
+                        loadingWindow = showDialogLoading(Languages.GetString(75890), Languages.GetString(75891));
                         break;
                     case 3:
-                        idd.Close();
-                        idd = showDialogLoading(Languages.GetString(75890), Languages.GetString(49910));
+                        loadingWindow.Close();
+                        loadingWindow = showDialogLoading(Languages.GetString(75890), Languages.GetString(49910));
                         break;
                 }
             };
@@ -927,7 +927,7 @@ public partial class MainClass
 
                 RefreshPackages(true, true);
 
-                idd.Close();
+                loadingWindow.Close();
                 Logging.Write("Packages loaded.");
 
                 if (argumentLoadPreset != "")

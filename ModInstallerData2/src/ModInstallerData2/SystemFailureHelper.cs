@@ -20,13 +20,13 @@ namespace ModInstallerData2
 
         //SEND LOG
 
-        public async static void SystemFailureSend(object header, TextBlock desc, Button button_1, Button button_2, Button button_3, Window warn)
+        public async static void SystemFailureSend(object header, TextBlock desc, Button button_1, Button button_2, Button button_3, Window sendingWindow)
         {
             if (logSent || Logging.logName == "") Process.GetCurrentProcess().Kill();
             try
             {
                 logNum = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeMilliseconds().ToString();
-                warn.Show();
+                sendingWindow.Show();
 
                 using var client = new HttpClient();
                 using var content = new MultipartFormDataContent
@@ -36,7 +36,7 @@ namespace ModInstallerData2
                 };
                 using var result = await client.PostAsync("https://logs.example/logs/logs.php", content);
                 result.EnsureSuccessStatusCode();
-                warn.Close();
+                sendingWindow.Close();
                 logSent = true;
                 if (header.GetType() == typeof(TextBlock)) ((TextBlock)header).Text = "LOG SENT";
                 if (header.GetType() == typeof(Button)) ((Button)header).Content = "LOG SENT";
