@@ -140,7 +140,7 @@ namespace FC6ModInstaller
 
 				System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
 				dispatcherTimer.Tick += dispatcherTimer_Tick;
-				dispatcherTimer.Interval = new TimeSpan(0, 0, (int)(progressValue > 0 ? 0 : 15));
+				dispatcherTimer.Interval = new TimeSpan(0, 0, progressValue > 0 ? 0 : 15);
 				dispatcherTimer.Start();
 
 				System.Windows.Threading.DispatcherTimer dispatcherTimer2 = new System.Windows.Threading.DispatcherTimer();
@@ -182,7 +182,7 @@ namespace FC6ModInstaller
 
 		private void dispatcherTimer_Tick(object sender, EventArgs e)
 		{
-			((System.Windows.Threading.DispatcherTimer)sender).Interval = new TimeSpan(0, 0, 0, 0, (int)(progressValue > 0 ? 100 : 1000));
+			((System.Windows.Threading.DispatcherTimer)sender).Interval = new TimeSpan(0, 0, 0, 0, progressValue > 0 ? 100 : 1000);
 			progressBar.Value = progressValue > 0 ? progressValue : progress;
 			progressBar.Visibility = Visibility.Visible;
 			progress += (100 / progress) - 1;

@@ -156,16 +156,14 @@ namespace ModInstallerData2
             }
 
             PackageArchive archive = PackageArchive.LoadArchive(packageFilename);
-            IEnumerable<PackageArchiveEntry> entry = archive.Entries.Where<PackageArchiveEntry>(e => e.Name.ToLowerInvariant() == picture.ToLowerInvariant().Trim());
-            var packageArchive = entry as PackageArchiveEntry[] ?? entry.ToArray();
-            var singleOrDefault = packageArchive.SingleOrDefault(e => e.Name.ToLowerInvariant() == picture.ToLowerInvariant().Trim());
-            if (singleOrDefault is null)
+            PackageArchiveEntry entry = archive.Entries.SingleOrDefault(e => e.Name.ToLowerInvariant() == picture.ToLowerInvariant().Trim());
+            if (entry is null)
             {
                 Logging.Write("Picture " + picture + " was not found in " + packageFilename);
                 archive.Dispose();
                 return picture;
             }
-            singleOrDefault.ExtractToFile(fileOut, true);
+            entry.ExtractToFile(fileOut, true);
             archive.Dispose();
             cachedPics.Add(fileOut);
             return fileOut;

@@ -206,7 +206,7 @@ namespace ModInstallerData2
                 {
                     List<string> list = sharedFunctions.ConfigIDCheckerDuplicated.Distinct().ToList();
                     list.RemoveAll(item => item == null);
-                    string pkgNames = string.Join(", ", list.ToArray());
+                    string pkgNames = string.Join(", ", list);
                     TaskbarStatus(3);
                     showDialog.Invoke(Languages.GetString(80355), Languages.GetString(14620, new LangRepl
                         {

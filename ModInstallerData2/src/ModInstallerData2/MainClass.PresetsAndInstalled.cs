@@ -131,8 +131,7 @@ namespace ModInstallerData2
 				saveFileDialog.Filter = "Mod Installer Preset|*.a3p";
 				saveFileDialog.Title = window.Title;
 				saveFileDialog.FileName = "My Preset";
-				bool? saveFileDialogRes = saveFileDialog.ShowDialog();
-				if (saveFileDialogRes == true)
+				if (saveFileDialog.ShowDialog() == true)
 				{
 					XDocument xml = new XDocument(new XDeclaration("1.0", "utf-8", "yes"));
 					XElement presetElement = new XElement("ModInstallerPreset");

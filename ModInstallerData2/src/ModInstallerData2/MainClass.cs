@@ -990,33 +990,24 @@ public partial class MainClass
 
                 sharedFunctions.FatPath = settingsElement?.Element("PatchLocation")?.Value.ToLowerInvariant();
 
-                string? debugC = settingsElement?.Element("Debug")?.Value.ToLowerInvariant();
-                debug = debugC == "true";
+                debug = settingsElement?.Element("Debug")?.Value.ToLowerInvariant() == "true";
 
                 if (currentLanguage == "")
                 {
-                    string? language = settingsElement?.Element("Language")?.Value.ToLowerInvariant();
-                    currentLanguage = language ?? "";
+                    currentLanguage = settingsElement?.Element("Language")?.Value.ToLowerInvariant() ?? "";
                 }
 
-                string? profilePathC = settingsElement?.Element("ProfileLocation")?.Value.ToLowerInvariant();
-                profilePath = profilePathC ?? "";
+                profilePath = settingsElement?.Element("ProfileLocation")?.Value.ToLowerInvariant() ?? "";
 
-                string? savesLastSlotC =
-                    settingsElement?.Element("LastSelectedSaveSlot")?.Value.ToLowerInvariant();
-                savesLastSlot = savesLastSlotC ?? "";
+                savesLastSlot = settingsElement?.Element("LastSelectedSaveSlot")?.Value.ToLowerInvariant() ?? "";
 
-                string? platformTypeC = settingsElement?.Element("PlatformType")?.Value.ToLowerInvariant();
-                platformType = platformTypeC ?? "";
+                platformType = settingsElement?.Element("PlatformType")?.Value.ToLowerInvariant() ?? "";
 
                 scale = int.Parse(settingsElement?.Element("Scale")?.Value.ToLowerInvariant() ?? "0");
 
-                string? enableDiscordC =
-                    settingsElement?.Element("EnableDiscordPresence")?.Value.ToLowerInvariant();
-                enableDiscord = enableDiscordC is null or "true";
+                enableDiscord = settingsElement?.Element("EnableDiscordPresence")?.Value.ToLowerInvariant() is null or "true";
 
-                string? packCreditsC = settingsElement?.Element("PackCredits")?.Value.ToLowerInvariant();
-                packCredits = packCreditsC is null or "true";
+                packCredits = settingsElement?.Element("PackCredits")?.Value.ToLowerInvariant() is null or "true";
 
                 if (sharedFunctions.CurrentGame == GameType.CP77 ||
                     sharedFunctions.CurrentGame == GameType.Nomad)
@@ -1026,8 +1017,7 @@ public partial class MainClass
                     RandomBackground();
                 }
 
-                string enableSnowEasterEggC = settingsElement?.Element("SnowEE")?.Value.ToLowerInvariant() ?? "1";
-                enableSnowEasterEgg = int.Parse(enableSnowEasterEggC);
+                enableSnowEasterEgg = int.Parse(settingsElement?.Element("SnowEE")?.Value.ToLowerInvariant() ?? "1");
 
                 // Load include list
                 XElement? includeElement = settingsElement?.Element("ZipPairs");
