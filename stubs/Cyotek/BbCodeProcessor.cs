@@ -1,5 +1,5 @@
 // Stand-in for the Cyotek BBCode formatter (not served by any registry), compiled into
-// ModInstallerData2 beside the first commit's IHtmlFormatter. Turns the tags the descriptions
+// ModInstallerData2 beside its IHtmlFormatter. Turns the tags the descriptions
 // use into HTML; [imgpath], [hdrimgpath] and [credits] pass through untouched.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

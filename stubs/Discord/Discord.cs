@@ -1,5 +1,5 @@
 // Stand-in for the Discord game SDK binding (not served by any registry), compiled into
-// ModInstallerData2 beside the first commit's Activity.cs. Plain stand-in: no presence service
+// ModInstallerData2 beside its Activity.cs. Plain stand-in: no presence service
 // is contacted, and every callback answers NotRunning.
 using System;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -88,8 +89,8 @@ namespace ModInstallerData
             };
 
             bool hasInfo = false;
-            using PackageArchive archive = PackageArchive.LoadArchive(path);
-            foreach (PackageArchiveEntry entry in archive.Entries)
+            using ZipArchive archive = ZipFile.OpenRead(path);
+            foreach (ZipArchiveEntry entry in archive.Entries)
             {
                 string entryName = entry.Name.ToLowerInvariant();
                 if (entryName is not ("info.xml" or "info_replace.xml" or "info_binary.xml"))

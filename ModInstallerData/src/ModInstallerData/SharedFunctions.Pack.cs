@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -60,7 +61,7 @@ namespace ModInstallerData
                     }
 
                     Logging.Write("Packing " + package.Name + " (" + package.Filename + ")");
-                    using (PackageArchive archive = PackageArchive.LoadArchive(Path.Combine(BaseDir, FCModifiedFiles, package.Filename)))
+                    using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(BaseDir, FCModifiedFiles, package.Filename)))
                     {
                         foreach (PackageFile pair in package.Files ?? new List<PackageFile>())
                         {
@@ -72,7 +73,7 @@ namespace ModInstallerData
                             string target = ApplyOptions(pair.Target, package).Replace('/', '\\').ToLowerInvariant();
                             byte[] data = pair.FromDatFile != ""
                                 ? GetFileFromDat(OriginalArchive(pair.FromDatFile), source)
-                                : (archive.GetEntry(source) ?? throw new FileNotFoundException(source + " is not in " + package.Filename)).ReadAll();
+                                : ReadEntry(archive, source) ?? throw new FileNotFoundException(source + " is not in " + package.Filename);
                             (pair.UseHD ? hd : main)[Helpers.FileNameToHash(target)] = data;
                         }
                     }
@@ -245,6 +246,21 @@ namespace ModInstallerData
         {
             string path = Path.Combine(DataDir, fromDatFile.Replace('\\', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar));
             return File.Exists(path + RtroBak) ? path + RtroBak : path;
+        }
+
+        /// <summary>The bytes of the entry at <paramref name="path"/>, "/" or "\" alike and case-insensitive; null if none.</summary>
+        private static byte[] ReadEntry(ZipArchive archive, string path)
+        {
+            string wanted = path.Replace('\\', '/').TrimStart('/');
+            ZipArchiveEntry entry = archive.Entries.FirstOrDefault(e => e.FullName.Replace('\\', '/').Equals(wanted, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                return null;
+            }
+            using Stream stream = entry.Open();
+            MemoryStream data = new MemoryStream();
+            stream.CopyTo(data);
+            return data.ToArray();
         }
 
         private static string ApplyOptions(string text, Package package)

@@ -155,8 +155,8 @@ namespace ModInstallerData2
                 return fileOut;
             }
 
-            PackageArchive archive = PackageArchive.LoadArchive(packageFilename);
-            PackageArchiveEntry entry = archive.Entries.SingleOrDefault(e => e.Name.ToLowerInvariant() == picture.ToLowerInvariant().Trim());
+            ZipArchive archive = ZipFile.OpenRead(packageFilename);
+            ZipArchiveEntry entry = archive.Entries.SingleOrDefault(e => e.Name.ToLowerInvariant() == picture.ToLowerInvariant().Trim());
             if (entry is null)
             {
                 Logging.Write("Picture " + picture + " was not found in " + packageFilename);

@@ -278,12 +278,12 @@ namespace ModInstallerData2
             }
 
             var packageName = "";
-            PackageArchive archive = null;
+            ZipArchive archive = null;
             try
             {
                 var hasInfo = false;
 
-                archive = PackageArchive.LoadArchive(file);
+                archive = ZipFile.OpenRead(file);
                 foreach (var entry in archive.Entries)
                 {
                     if (entry.Name.ToLowerInvariant() is "info.xml" or "info_replace.xml" or "info_binary.xml")
