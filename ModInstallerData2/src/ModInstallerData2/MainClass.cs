@@ -949,8 +949,8 @@ public partial class MainClass
     {
         Dictionary<string, string> hashes = new();
 
-        string[] userConfigLines = File.ReadAllLines(SharedFunctions.BaseDir + $"{dirName}\\{dirName}.md5");
-        foreach (string line in userConfigLines)
+        string[] md5Lines = File.ReadAllLines(SharedFunctions.BaseDir + $"{dirName}\\{dirName}.md5");
+        foreach (string line in md5Lines)
         {
             string[] keyAndValue = line.Split('*');
             hashes.Add(keyAndValue[1].Trim(), keyAndValue[0].Trim());
@@ -1035,8 +1035,8 @@ public partial class MainClass
                     Dictionary<string, int> optionList = new();
                     foreach (XElement option in includeList.Elements("Options")?.Elements("Option")!)
                     {
-                        string jsonID = option.Attribute("ID")!.Value;
-                        optionList.Add(jsonID, int.Parse(option.Value));
+                        string optionID = option.Attribute("ID")!.Value;
+                        optionList.Add(optionID, int.Parse(option.Value));
                     }
 
                     if (optionList.Any() && !sharedFunctions.IncludeFileOption.ContainsKey(key))
@@ -1302,9 +1302,9 @@ public partial class MainClass
         sharedFunctions.VerifySelectedPackages();
         SaveSettings();
 
-        foreach (Package updateColor in sharedFunctions.Packages.Where(updateColor => updateColor.ListItemIndex != -1))
+        foreach (Package listed in sharedFunctions.Packages.Where(listed => listed.ListItemIndex != -1))
         {
-            ((ListButton)ic.Items[updateColor.ListItemIndex]).ButtonState = updateColor.State;
+            ((ListButton)ic.Items[listed.ListItemIndex]).ButtonState = listed.State;
         }
 
         ShowConflictingPackages(true);
